@@ -1,0 +1,8 @@
+namespace FenmeNex.Client.Services;
+
+public enum ModuleSize
+{
+    Compact,
+    Medium,
+    Large
+}

@@ -1,0 +1,3 @@
+namespace FenmeNex.Client.Services;
+
+public sealed record SanctionNotification(string Title, string Message);

@@ -1,0 +1,3 @@
+namespace FenmeNex.Client.Core.Updates;
+
+public sealed record ClientUpdate(string Version);
