@@ -159,12 +159,12 @@ public sealed class PaddockAccessCoordinator : IDisposable
                         failures = 0;
                         if (Volatile.Read(ref _hasPendingPrediction) &&
                             (item.Type == PaddockEventType.SessionEnded ||
-                             item.Prediction?.Status is PredictionStatus.Locked or PredictionStatus.Resolved))
+                             item.Prediction?.Status is PredictionStatus.Locked or PredictionStatus.Settled))
                         {
                             Volatile.Write(ref _hasPendingPrediction, false);
                             _ = RefreshPredictionBalanceAsync(Volatile.Read(ref _generation));
                         }
-                        if (item.Sanction is { Action: ChatModerationAction.Banned })
+                        if (item.Sanction is { Action: ChatModerationAction.Ban })
                         {
                             SetState(new PaddockState
                             {

@@ -6,7 +6,7 @@ public static class TimingGapPresentation
 {
     public static string Interval(int position, string interval, DriverRaceStatus status)
         => status is DriverRaceStatus.Retired or DriverRaceStatus.Stopped
-            or DriverRaceStatus.Disqualified or DriverRaceStatus.NotClassified
+            or DriverRaceStatus.Dsq or DriverRaceStatus.NotClassified
             ? string.Empty
             : position > 1 && !string.IsNullOrWhiteSpace(interval)
                 ? interval
