@@ -207,11 +207,12 @@ public partial class App : Application
         _authSessionManager.SessionExpired += () => dispatcherQueue.TryEnqueue(() =>
         {
             _identitySync?.Stop();
-            _moduleManager?.Dispose();
             _experience?.Stop();
+            _paddockAccess?.Dispose();
+            ShowLoginWindow();
+            _moduleManager?.Dispose();
             _controlCenterWindow?.Close();
             _controlCenterWindow = null;
-            ShowLoginWindow();
         });
         _channelProvider = new GrpcChannelProvider(ServerAddress, () => _authSessionManager.GetValidAccessTokenAsync());
         var sessionClient = new SessionService.SessionServiceClient(_channelProvider.Calls);

@@ -15,4 +15,6 @@ public static class ClientConnectionSettings
     public static string ServerAddress => Metadata("MelralixServerUrl");
 
     public static string PublicKeyPin => Metadata("MelralixServerPublicKeyPin");
+
+    public static string UpdateUrl => Metadata("MelralixUpdateUrl");
 }

@@ -248,9 +248,9 @@ public sealed partial class PitStopWindow : Window
             LaneTimeText = $"VOIE {update.PitLaneDurationSeconds:0.0} s",
             StopText = stopNumber,
             TyreBeforeLetter = before.Letter,
-            TyreBeforeBrush = before.Fill,
+            TyreBeforeBrush = before.Brush,
             TyreAfterLetter = after.Letter,
-            TyreAfterBrush = after.Fill,
+            TyreAfterBrush = after.Brush,
             IsFastStop = update.IsFastStop
         });
         while (_pitStops.Count > 30) _pitStops.RemoveAt(_pitStops.Count - 1);

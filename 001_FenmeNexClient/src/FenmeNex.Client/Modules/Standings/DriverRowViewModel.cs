@@ -40,11 +40,11 @@ public partial class DriverRowViewModel : ObservableObject
     public bool HasPositionDelta => PositionDelta != 0;
 
     public bool IsOutOfRace => RaceStatus is
-        DriverRaceStatus.DNF or DriverRaceStatus.DNS or DriverRaceStatus.DSQ;
+        DriverRaceStatus.Dnf or DriverRaceStatus.Dns or DriverRaceStatus.Dsq;
 
     public bool ShowsStatusBadge => RaceStatus is
-        DriverRaceStatus.DNF or DriverRaceStatus.DNS or
-        DriverRaceStatus.DSQ or DriverRaceStatus.Finished;
+        DriverRaceStatus.Dnf or DriverRaceStatus.Dns or
+        DriverRaceStatus.Dsq or DriverRaceStatus.Finished;
 
     /// <summary>Field content remains legible while non-running rows receive clear receded treatment.</summary>
     public double ActiveContentOpacity => IsOutOfRace ? 0.38 : 1.0;
@@ -143,18 +143,18 @@ public partial class DriverRowViewModel : ObservableObject
 
     public string StatusBadgeText => RaceStatus switch
     {
-        DriverRaceStatus.DNF => "DNF",
-        DriverRaceStatus.DNS => "DNS",
-        DriverRaceStatus.DSQ => "DSQ",
+        DriverRaceStatus.Dnf => "DNF",
+        DriverRaceStatus.Dns => "DNS",
+        DriverRaceStatus.Dsq => "DSQ",
         DriverRaceStatus.Finished => "FIN",
         _ => string.Empty
     };
 
     public string StatusColorHex => RaceStatus switch
     {
-        DriverRaceStatus.DNF => "FF6961",
-        DriverRaceStatus.DNS => "9BA3B2",
-        DriverRaceStatus.DSQ => "BF5AF2",
+        DriverRaceStatus.Dnf => "FF6961",
+        DriverRaceStatus.Dns => "9BA3B2",
+        DriverRaceStatus.Dsq => "BF5AF2",
         DriverRaceStatus.Finished => "32D583",
         _ => "FFFFFF"
     };

@@ -15,6 +15,13 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
 {
     using System;
 
+    internal static class NativeMethods
+    {
+        // Loading Microsoft.WindowsAppRuntime.dll is what matters: the function itself only returns S_OK.
+        [System.Runtime.InteropServices.DllImport("Microsoft.WindowsAppRuntime.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, ExactSpelling = true)]
+        internal static extern int WindowsAppRuntime_EnsureIsLoaded();
+    }
+
     /// <summary>
     /// Provides functionality to automatically initialize the Windows Application SDK 
     /// in an undocked RegFree WinRT C#/WinRT application.

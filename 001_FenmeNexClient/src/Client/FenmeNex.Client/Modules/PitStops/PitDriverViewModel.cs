@@ -80,7 +80,7 @@ public partial class PitDriverViewModel : ObservableObject
         UpdateLapHistory(update);
         ContentOpacity = update.RaceStatus is DriverRaceStatus.Pit
             or DriverRaceStatus.Retired
-            or DriverRaceStatus.ExcludedOrDisqualified ? 0.35 : 1;
+            or DriverRaceStatus.Dsq ? 0.35 : 1;
     }
 
     public void ApplyTelemetry(DriverTelemetryUpdate update)

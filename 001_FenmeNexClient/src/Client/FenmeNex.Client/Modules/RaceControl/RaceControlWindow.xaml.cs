@@ -73,14 +73,14 @@ public sealed partial class RaceControlWindow : Window
         if ((sender as FrameworkElement)?.Tag is not RaceControlItemViewModel item) return;
         var request = ++_radioRequest;
         StopRadioPlayback(updateInterface: false);
-        if (item.RadioUri is null || string.IsNullOrWhiteSpace(item.RadioSessionKey)) return;
+        if (!item.HasRadio) return;
         if (RadioPlayer.MediaPlayer is null) return;
 
         NowPlayingTitle.Text = "CHARGEMENT DE L’ÉCHANGE RADIO";
         NowPlayingBar.Visibility = Visibility.Visible;
         try
         {
-            var clip = await _timingClient.GetRadioClipAsync(new RadioClipRequest { SessionKey = item.RadioSessionKey, DriverNumber = item.RadioDriverNumber.GetValueOrDefault(), RecordingUrl = item.RadioUri.AbsoluteUri }, deadline: DateTime.UtcNow.AddSeconds(45));
+            var clip = await _timingClient.GetRadioClipAsync(new RadioClipRequest { ClipId = item.RadioClipId }, deadline: DateTime.UtcNow.AddSeconds(45));
             if (request != _radioRequest || clip.AudioData.IsEmpty) return;
             var stream = new InMemoryRandomAccessStream();
             _radioStream = stream;
@@ -89,11 +89,11 @@ public sealed partial class RaceControlWindow : Window
             var media = MediaSource.CreateFromStream(stream, clip.ContentType);
             AttachPlaybackEvents();
             RadioPlayer.Source = media;
-            _radioTitle = $"ÉCOUTE · DRIVER {(item.RadioDriverNumber is null or 0 ? "F1" : item.RadioDriverNumber.ToString())}";
+            _radioTitle = $"ÉCOUTE · DRIVER {(item.DriverNumber == 0 ? "F1" : item.DriverNumber.ToString())}";
             NowPlayingTitle.Text = "CHARGEMENT DU STREAM AUDIO";
             _ = media.OpenAsync();
             RadioPlayer.MediaPlayer?.Play();
-            SchedulePlaybackFallback(item.RadioDuration.HasValue ? (int)Math.Ceiling(item.RadioDuration.Value.TotalMilliseconds) + 1800 : 12000);
+            SchedulePlaybackFallback(item.RadioDurationMs > 0 ? item.RadioDurationMs + 1800 : 12000);
         }
         catch (RpcException ex) when (ex.StatusCode is StatusCode.Cancelled or StatusCode.DeadlineExceeded)
         {

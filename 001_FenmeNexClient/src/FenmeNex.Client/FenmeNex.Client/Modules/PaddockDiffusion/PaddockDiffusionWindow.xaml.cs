@@ -695,7 +695,7 @@ public sealed partial class PaddockDiffusionWindow : Window
                     existing.ApplyTyres(stop);
                     return;
                 }
-                var before = PitDriverViewModel.TyreVisual(stop.TyreBefore), after = PitDriverViewModel.TyreVisual(stop.TyreAfter);
+                var (before, after) = (PitDriverViewModel.TyreVisual(stop.TyreBefore), PitDriverViewModel.TyreVisual(stop.TyreAfter));
                 _pitStops.Insert(0, new PitStopRecordViewModel
                 {
                     DriverNumber = driver.DriverNumber, Code = driver.Code, HeadshotUri = driver.HeadshotUri,
@@ -901,7 +901,7 @@ public sealed partial class PaddockDiffusionWindow : Window
         if (sender is not Button { Tag: string tag }) return;
         _raceControlFilter = tag switch
         {
-            "Radio" => RaceControlFeedType.RadioLikeBroadcast,
+            "Radio" => RaceControlFeedType.Radio,
             "Incident" => RaceControlFeedType.Incident,
             "Decision" => RaceControlFeedType.Decision,
             _ => null,
@@ -951,20 +951,20 @@ public sealed partial class PaddockDiffusionWindow : Window
         CancellationToken token = _lifetime.Token;
         try
         {
-            var audio = await _paddockAccess.Client.GetRadioClipAsync(new GetRadioClipRequest
+            var audio = await _paddockAccess.Client.GetEmbeddedRadioAsync(new RadioClipRequest
             {
-                Uri = uri.AbsoluteUri,
+                ClipId = uri.AbsoluteUri,
             }, cancellationToken: token);
             if (request != _paddockRadioRequest || token.IsCancellationRequested) return;
             var stream = new InMemoryRandomAccessStream();
             using (var writer = new DataWriter(stream))
             {
-                writer.WriteBytes(audio.Data.ToByteArray());
+                writer.WriteBytes(audio.AudioData.ToByteArray());
                 await writer.StoreAsync();
                 writer.DetachStream();
             }
             stream.Seek(0);
-            var bitmap = new MediaPlaybackItem(MediaSource.CreateFromStream(stream, audio.MimeType));
+            var bitmap = new MediaPlaybackItem(MediaSource.CreateFromStream(stream, audio.ContentType));
             if (request != _paddockRadioRequest || token.IsCancellationRequested)
             {
                 stream.Dispose();

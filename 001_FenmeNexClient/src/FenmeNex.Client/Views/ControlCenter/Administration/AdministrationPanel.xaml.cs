@@ -268,7 +268,7 @@ public sealed partial class AdministrationPanel : UserControl
     {
         _administration = administration;
         _paddock = paddock;
-        PredictionsPage.Initialize(paddock, isAdmin: true);
+        PredictionsPage.Initialize(paddock, manager: true);
         _paddock.StateChanged += OnPaddockStateChanged;
     }
 

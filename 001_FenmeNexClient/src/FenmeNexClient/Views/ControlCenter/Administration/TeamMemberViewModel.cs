@@ -13,10 +13,10 @@ public sealed class TeamMemberViewModel
     public UserAccessItem Source { get; set; } = new();
     public string Username => Source.Username;
     public ImageSource? AvatarImage { get; set; }
-    public bool CanRemoveModerator => Source.Role == ApplicationRole.ApplicationModerator;
-    public bool CanRemoveVip => Source.ManualVip && Source.Role != ApplicationRole.ApplicationAdministrator;
+    public bool CanRemoveModerator => Source.Role == ApplicationRole.Moderator;
+    public bool CanRemoveVip => Source.ManualVip && Source.Role != ApplicationRole.Admin;
     public string AccessLabel => string.Join(" · ", new[] {
-        Source.Role == ApplicationRole.ApplicationAdministrator ? "Administrateur" : CanRemoveModerator ? "Modérateur" : "Membre",
+        Source.Role == ApplicationRole.Admin ? "Administrateur" : CanRemoveModerator ? "Modérateur" : "Membre",
         Source.ManualVip ? "VIP manuel" : Source.IsVip ? "VIP Patreon" : ""}.Where(s => s.Length > 0));
 
     public static async Task<TeamMemberViewModel> CreateAsync(UserAccessItem source)
