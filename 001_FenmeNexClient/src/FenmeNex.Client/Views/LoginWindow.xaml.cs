@@ -15,7 +15,7 @@ using VirtualKey = Windows.System.VirtualKey;
 namespace FenmeNex.Client.Views;
 
 /// <summary>
-/// Connexion, création de compte et vérification de l'adresse e-mail, avec l'état du serveur.
+/// Sign-in, account creation and email verification, with a live server status line.
 /// </summary>
 public sealed partial class LoginWindow : Window
 {
@@ -31,7 +31,7 @@ public sealed partial class LoginWindow : Window
     private bool _busy, _probing, _closed, _authenticated;
     private string? _verificationId;
     private string _verificationEmail = "";
-    // Mot de passe saisi dans cette fenêtre : permet de se connecter dès que le code est validé.
+    // Password typed in this window: signs in as soon as the code is accepted.
     private string? _verificationPassword;
     private DateTimeOffset _resendAt = DateTimeOffset.MinValue;
     private int? _resendsRemaining;
@@ -68,8 +68,8 @@ public sealed partial class LoginWindow : Window
         _statusTimer.Start();
         _ = RefreshServerStatusAsync();
 
-        // Une vérification laissée en attente au dernier lancement rouvre cette étape.
-        if (_session.PendingVerificationId is not null) _ = OpenVerificationAsync(null, "", null);
+        // A verification left pending at the last start reopens that step.
+        if (_session.PendingVerificationId is not null) _ = RunAsync(() => OpenVerificationAsync(null, "", null));
         else ShowStep(Step.Login);
     }
 
@@ -97,11 +97,11 @@ public sealed partial class LoginWindow : Window
         {
             var available = await _probe.IsAvailableAsync();
             if (_closed) return;
-            ServerStatusText.Text = available ? "Serveur en ligne" : "Serveur injoignable — nouvel essai dans quelques secondes";
+            ServerStatusText.Text = available ? "Serveur en ligne" : "Serveur indisponible — nouvel essai dans quelques secondes";
             ServerStatusDot.Background = new SolidColorBrush(available
                 ? ColorHelper.FromArgb(255, 46, 204, 113)
                 : ColorHelper.FromArgb(255, 255, 64, 54));
-            // Session enregistrée que le démarrage n'a pas pu confirmer (serveur injoignable) : elle reprend dès que le serveur répond.
+            // A stored session the start could not confirm (server unreachable) resumes once the server answers.
             if (available && !_busy && _session.IsAuthenticated && await _session.GetValidAccessTokenAsync() is not null) Complete();
         }
         finally { _probing = false; }
@@ -116,10 +116,12 @@ public sealed partial class LoginWindow : Window
         var pendingBefore = _session.PendingVerificationId;
         var (ok, message) = await _session.LoginAsync(email, password);
         if (ok) { Complete(); return; }
-        // LoginAsync garde l'identifiant de vérification que le serveur renvoie pour un compte non vérifié.
         var pending = _session.PendingVerificationId;
-        if (pending is not null && (pending != pendingBefore || string.Equals(email, _verificationEmail, StringComparison.OrdinalIgnoreCase)))
-            await OpenVerificationAsync(null, email, password, message);
+        // LoginAsync keeps the pending handle of an unverified account; if it is the one already stored,
+        // only the server knows whether it belongs to this address.
+        var unverified = pending is not null && (pending != pendingBefore
+            || string.Equals(email, _verificationEmail.Length > 0 ? _verificationEmail : (await _session.ManageVerificationAsync()).Email, StringComparison.OrdinalIgnoreCase));
+        if (unverified) await OpenVerificationAsync(null, email, password, message);
         else ShowMessage(Or(message, "Connexion impossible."), true);
     });
 
@@ -149,17 +151,17 @@ public sealed partial class LoginWindow : Window
         var (ok, message) = await _session.VerifyEmailAsync(_verificationId, code);
         if (!ok) { ShowMessage(Or(message, "Code incorrect."), true); return; }
         _session.ClearPendingVerification();
-        var (email, password) = (_verificationEmail, _verificationPassword);
+        var (email, password, loginFailed) = (_verificationEmail, _verificationPassword, false);
         _verificationPassword = null;
         if (password is not null && email.Length > 0)
         {
-            var (loggedIn, loginMessage) = await _session.LoginAsync(email, password);
+            (var loggedIn, message) = await _session.LoginAsync(email, password);
             if (loggedIn) { Complete(); return; }
-            message = loginMessage;
+            loginFailed = true;
         }
         LoginEmailBox.Text = email;
         LoginPasswordBox.Password = "";
-        ShowStep(Step.Login, Or(message, "Adresse vérifiée : connecte-toi."));
+        ShowStep(Step.Login, Or(message, "Adresse vérifiée : connecte-toi."), loginFailed);
     });
 
     private async void OnResend(object sender, RoutedEventArgs e) => await RunAsync(async () =>
@@ -207,7 +209,7 @@ public sealed partial class LoginWindow : Window
         _resendsRemaining = null;
         CodeBox.Text = "";
         ShowStep(Step.Verify, message);
-        // Identifiant du code, adresse et délai avant renvoi viennent du serveur (ils survivent à un redémarrage).
+        // Code id, address and resend cooldown come from the server, so they survive a restart.
         if (_session.PendingVerificationId is not null) ApplyVerification(await _session.ManageVerificationAsync(), message);
     }
 
@@ -228,7 +230,7 @@ public sealed partial class LoginWindow : Window
         if (response.Email.Length > 0) _verificationEmail = response.Email;
         if (response.ServerNowUnix > 0)
         {
-            // Délai mesuré sur l'horloge du serveur, compté sur l'horloge locale.
+            // Cooldown measured on the server's clock, counted down on the local one.
             _resendAt = DateTimeOffset.UtcNow.AddSeconds(Math.Max(0, response.NextSendAtUnix - response.ServerNowUnix));
             _resendsRemaining = response.ResendsRemaining;
         }
