@@ -25,13 +25,13 @@ public sealed partial class RacePlan
         {
             var (title, message, label, severity) = flag switch
             {
-                TrackFlag.Green when time == 0 => ("Départ", "Feux éteints : la course est lancée !", "GREEN", Severity.Success),
-                TrackFlag.Green => ("Drapeau vert", "Piste dégagée, la course reprend.", "GREEN", Severity.Success),
+                TrackFlag.Green when time == 0 => ("Départ", "Feux éteints : la course est lancée !", "GREEN", Severity.Info),
+                TrackFlag.Green => ("Drapeau vert", "Piste dégagée, la course reprend.", "GREEN", Severity.Info),
                 TrackFlag.Yellow => ("Drapeau jaune", $"Drapeau jaune au virage {random.Next(1, 17)}.", "YELLOW", Severity.Warning),
                 TrackFlag.DoubleYellow => ("Double drapeau jaune", "Voiture immobilisée en piste.", "DOUBLE YELLOW", Severity.Warning),
                 TrackFlag.Vsc => ("Virtual safety car", "VSC déployée : respectez le temps delta.", "VIRTUAL SAFETY CAR", Severity.Warning),
                 TrackFlag.Safety => ("Safety car", "Safety car déployée, dépassements interdits.", "SAFETY CAR", Severity.Danger),
-                _ => ("Drapeau à damier", $"{leader.Name} franchit la ligne en tête !", "CHEQUERED", Severity.Success),
+                _ => ("Drapeau à damier", $"{leader.Name} franchit la ligne en tête !", "CHEQUERED", Severity.Info),
             };
             Add(time, Type.Flag, severity, null, title, message, label);
         }

@@ -87,7 +87,9 @@ public sealed partial class RacePlan
                 : TimingSegmentStatus.Regular;
         }
         var lapIndex = Math.Clamp(laps + 1, 1, Laps);
-        var status = retired ? DriverRaceStatus.Retired : finished ? DriverRaceStatus.Finished
+        // A retired car is classified DNF once the chequered flag is out.
+        var status = retired ? flag == TrackFlag.Finished ? DriverRaceStatus.Dnf : DriverRaceStatus.Retired
+            : finished ? DriverRaceStatus.Finished
             : inLane ? DriverRaceStatus.Pit : DriverRaceStatus.Running;
         var (x, y) = Track.PointAt(fraction, offset);
         var (throttle, brake) = Pedals(fraction, speed, inLane);
