@@ -1,0 +1,98 @@
+using FenmeNex.Client.Modules.PaddockDiffusion;
+using FenmeNex.Client.Services;
+using FenmeNex.Contracts.Paddock;
+using FenmeNex.Tests;
+
+namespace FenmeNex.Client.Tests;
+
+/// <summary>Paddock Diffusion room: chat lines (J15); the session's end sends ModuleManager back to the control center (J5, J15).</summary>
+[Collection(StubCollection.Name)]
+public sealed class PaddockRoomTests
+{
+    private const string Code = "grille-2026";
+    private readonly StubHost _stub;
+
+    public PaddockRoomTests(StubHost stub)
+    {
+        _stub = stub;
+        LocalData.Reset();
+    }
+
+    private PaddockService.PaddockServiceClient Admin => new(_stub.Admin.Channel);
+
+    [Fact]
+    public async Task Chat_MessageDeletedByTheModeration_ShowsAsDeleted()
+    {
+        var (paddock, message) = await InsideAsync();
+        using var _ = paddock;
+        var line = new PaddockChatItem(message, null);
+        var changed = new List<string?>();
+        line.PropertyChanged += (_, args) => changed.Add(args.PropertyName);
+        var updated = Next(paddock, item => item.Type == PaddockEventType.ChatMessageUpdated && item.ChatMessage.MessageId == message.MessageId);
+
+        var deleted = await Admin.ModerateChatAsync(new ModerateChatRequest { Action = ChatModerationAction.Delete, MessageId = message.MessageId });
+        line.UpdateMessage((await updated).ChatMessage);
+
+        Assert.True(deleted.Success, deleted.Message);
+        Assert.Equal(("Message supprimé", false), (line.Body, line.HasBadge));
+        Assert.Contains(nameof(PaddockChatItem.Body), changed);
+        changed.Clear();
+        line.UpdateMessage(line.Source.Clone()); // the same message again: nothing to redraw
+        Assert.Empty(changed);
+    }
+
+    [Fact]
+    public void Chat_StaffMessagesCarryTheirRole()
+    {
+        static (string, string, bool) Badge(bool administrator, bool moderator)
+        {
+            var line = new PaddockChatItem(new ChatMessage { IsAdministrator = administrator, IsModerator = moderator }, null);
+            return (line.Badge, line.BadgeColor, line.HasBadge);
+        }
+
+        Assert.Equal(("ADMIN", "#FFFF625A", true), Badge(true, true));
+        Assert.Equal(("MOD", "#FFC794E8", true), Badge(false, true));
+        Assert.Equal(("", "#FFD0A65A", false), Badge(false, false));
+    }
+
+    [Fact]
+    public async Task SessionEnd_ClosesTheRoomAndOpensTheControlCenter()
+    {
+        var (paddock, _) = await InsideAsync();
+        using var _ = paddock;
+        using var modules = new ModuleManager(null!, null!, new AppSettingsStore(), paddock);
+        modules.SetModuleEnabled("PaddockDiffusion", true);
+        var controlCenter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        modules.ControlCenterRequested += (_, _) => controlCenter.TrySetResult();
+
+        Assert.True((await Admin.EndSessionAsync(new EndPaddockSessionRequest())).Success);
+
+        await controlCenter.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.False(modules.IsModuleEnabled("PaddockDiffusion"));
+    }
+
+    /// <summary>A member who unlocked a fresh session, once the event stream (opened in the background) is known
+    /// to be open: a chat message of theirs has come back through it.</summary>
+    private async Task<(PaddockAccessCoordinator, ChatMessage)> InsideAsync()
+    {
+        await Admin.EndSessionAsync(new EndPaddockSessionRequest());
+        Assert.True((await Admin.CreateSessionAsync(new CreatePaddockSessionRequest { AccessCode = Code })).Success);
+        var member = await _stub.MemberAsync();
+        var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient(member.Channel));
+        Assert.True((await paddock.UnlockAsync(Code)).Success);
+        for (var attempt = 0; attempt < 5; attempt++)
+        {
+            var echo = Next(paddock, item => item.Type == PaddockEventType.ChatMessageCreated && item.ChatMessage.UserId == member.Id);
+            await paddock.Client.SendMessageAsync(new SendMessageRequest { Body = "Salut le paddock" });
+            if (await Task.WhenAny(echo, Task.Delay(1100)) == echo) return (paddock, (await echo).ChatMessage);
+        }
+        throw new TimeoutException("The paddock event stream did not open.");
+    }
+
+    private static Task<PaddockEvent> Next(PaddockAccessCoordinator paddock, Func<PaddockEvent, bool> match)
+    {
+        var seen = new TaskCompletionSource<PaddockEvent>(TaskCreationOptions.RunContinuationsAsynchronously);
+        paddock.EventReceived += (_, item) => { if (match(item)) seen.TrySetResult(item); };
+        return seen.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
+}
