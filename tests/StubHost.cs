@@ -1,7 +1,9 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using FenmeNex.Client.Services;
 using FenmeNex.Contracts.Auth;
+using FenmeNex.Contracts.Paddock;
 using FenmeNex.Server.Stub;
 using FenmeNex.Server.Stub.State;
 using Grpc.Core;
@@ -124,6 +126,43 @@ public sealed class StubHost : IAsyncLifetime
         Assert.True(login.Success, login.Message);
         return new Member(Store.UserIdOf(email)!, email, login.Username, login.AccessToken, login.RefreshToken,
             Channel(login.AccessToken));
+    }
+
+    /// <summary>Opens a fresh paddock session (ending any open one) with this access code.</summary>
+    public async Task OpenPaddockAsync(string code)
+    {
+        var admin = new PaddockService.PaddockServiceClient(Admin.Channel);
+        await admin.EndSessionAsync(new EndPaddockSessionRequest());
+        var created = await admin.CreateSessionAsync(new CreatePaddockSessionRequest { AccessCode = code });
+        Assert.True(created.Success, created.Message);
+    }
+
+    /// <summary>A new member who unlocked a fresh session opened with this code.</summary>
+    public async Task<(Member Member, PaddockAccessCoordinator Paddock)> UnlockedAsync(string code)
+    {
+        await OpenPaddockAsync(code);
+        var member = await MemberAsync();
+        var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient(member.Channel));
+        Assert.True((await paddock.UnlockAsync(code)).Success);
+        return (member, paddock);
+    }
+
+    /// <summary>Unlocked, with the event stream (opened in the background) known to be open: a chat message
+    /// of the member's own (returned) has come back through it.</summary>
+    public async Task<(Member Member, PaddockAccessCoordinator Paddock, ChatMessage Echo)> InsideAsync(string code)
+    {
+        var (member, paddock) = await UnlockedAsync(code);
+        for (var attempt = 0; attempt < 5; attempt++)
+        {
+            var echo = new TaskCompletionSource<ChatMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+            paddock.EventReceived += (_, item) =>
+            {
+                if (item.Type == PaddockEventType.ChatMessageCreated && item.ChatMessage.UserId == member.Id) echo.TrySetResult(item.ChatMessage);
+            };
+            await paddock.Client.SendMessageAsync(new SendMessageRequest { Body = "Salut le paddock" });
+            if (await Task.WhenAny(echo.Task, Task.Delay(1100)) == echo.Task) return (member, paddock, await echo.Task);
+        }
+        throw new TimeoutException("The paddock event stream did not open.");
     }
 
     public async Task DisposeAsync()

@@ -90,8 +90,6 @@ public static class StubServer
 
     public static StubTls GetStubCertificate(this WebApplication app) => app.Services.GetRequiredService<StubTls>();
 
-    public static RaceClock GetRaceClock(this WebApplication app) => app.Services.GetRequiredService<RaceClock>();
-
     /// <summary>The https address the started application listens on (with the port actually taken).</summary>
     public static Uri GetStubAddress(this WebApplication app) =>
         new(app.Urls.First().Replace("[::1]", "localhost").Replace("0.0.0.0", "127.0.0.1"));

@@ -17,7 +17,7 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
     [Fact]
     public async Task Unlock_WithTheSessionCode_GrantsAccess()
     {
-        await OpenSessionAsync();
+        await stub.OpenPaddockAsync(Code);
         var member = await stub.MemberAsync();
         using var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient(member.Channel));
         var granted = Next<PaddockState>(handler => paddock.StateChanged += handler, state => state.AccessGranted);
@@ -32,7 +32,7 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
     [Fact]
     public async Task Unlock_WithAWrongCode_KeepsThePaddockClosed()
     {
-        await OpenSessionAsync();
+        await stub.OpenPaddockAsync(Code);
         using var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient((await stub.MemberAsync()).Channel));
 
         var response = await paddock.UnlockAsync("pas-le-bon");
@@ -55,7 +55,7 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
     [Fact]
     public async Task Ban_ShowsTheMemberBanned()
     {
-        var (member, paddock) = await InsideAsync();
+        var (member, paddock, _) = await stub.InsideAsync(Code);
         using var _ = paddock;
         var banned = Next<PaddockState>(handler => paddock.StateChanged += handler, state => state.Banned);
 
@@ -72,7 +72,7 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
     [Fact]
     public async Task EndSession_RaisesSessionEndedAndResetsTheState()
     {
-        var (_, paddock) = await InsideAsync();
+        var (_, paddock, _) = await stub.InsideAsync(Code);
         using var _ = paddock;
         var ended = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         paddock.SessionEnded += (_, _) => ended.TrySetResult();
@@ -86,7 +86,7 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
     [Fact]
     public async Task RefreshAccess_AfterTheSignInIsRevoked_ForgetsTheAccess()
     {
-        var (member, paddock) = await UnlockedAsync();
+        var (member, paddock) = await stub.UnlockedAsync(Code);
         using var _ = paddock;
         await new AuthService.AuthServiceClient(stub.Channel()).LogoutAsync(new LogoutRequest { RefreshToken = member.RefreshToken });
 
@@ -111,36 +111,6 @@ public sealed class StubCoordinatorTests(StubHost stub) : IClassFixture<StubHost
 
         Assert.True(renamed.Success, renamed.Message);
         Assert.Equal(new[] { other.Id }, await changes.Reader.ReadAsync().AsTask().WaitAsync(Patience));
-    }
-
-    private async Task OpenSessionAsync()
-    {
-        await Admin.EndSessionAsync(new EndPaddockSessionRequest());
-        var created = await Admin.CreateSessionAsync(new CreatePaddockSessionRequest { AccessCode = Code });
-        Assert.True(created.Success, created.Message);
-    }
-
-    private async Task<(Member, PaddockAccessCoordinator)> UnlockedAsync()
-    {
-        await OpenSessionAsync();
-        var member = await stub.MemberAsync();
-        var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient(member.Channel));
-        Assert.True((await paddock.UnlockAsync(Code)).Success);
-        return (member, paddock);
-    }
-
-    /// <summary>Unlocked, with the event stream (opened in the background) known to be open: a chat message
-    /// of the member's own has come back through it.</summary>
-    private async Task<(Member, PaddockAccessCoordinator)> InsideAsync()
-    {
-        var (member, paddock) = await UnlockedAsync();
-        for (var attempt = 0; attempt < 5; attempt++)
-        {
-            var echo = Next<PaddockEvent>(handler => paddock.EventReceived += handler, item => item.ChatMessage?.UserId == member.Id);
-            await paddock.Client.SendMessageAsync(new SendMessageRequest { Body = "Salut le paddock" });
-            if (await Task.WhenAny(echo, Task.Delay(1100)) == echo) return (member, paddock);
-        }
-        throw new TimeoutException("The paddock event stream did not open.");
     }
 
     private static Task<T> Next<T>(Action<EventHandler<T>> subscribe, Func<T, bool> match)

@@ -23,7 +23,7 @@ public sealed class PaddockRoomTests
     [Fact]
     public async Task Chat_MessageDeletedByTheModeration_ShowsAsDeleted()
     {
-        var (paddock, message) = await InsideAsync();
+        var (_, paddock, message) = await _stub.InsideAsync(Code);
         using var _ = paddock;
         var line = new PaddockChatItem(message, null);
         var changed = new List<string?>();
@@ -58,7 +58,7 @@ public sealed class PaddockRoomTests
     [Fact]
     public async Task SessionEnd_ClosesTheRoomAndOpensTheControlCenter()
     {
-        var (paddock, _) = await InsideAsync();
+        var (_, paddock, _) = await _stub.InsideAsync(Code);
         using var _ = paddock;
         using var modules = new ModuleManager(null!, null!, new AppSettingsStore(), paddock);
         modules.SetModuleEnabled("PaddockDiffusion", true);
@@ -69,24 +69,6 @@ public sealed class PaddockRoomTests
 
         await controlCenter.Task.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.False(modules.IsModuleEnabled("PaddockDiffusion"));
-    }
-
-    /// <summary>A member who unlocked a fresh session, once the event stream (opened in the background) is known
-    /// to be open: a chat message of theirs has come back through it.</summary>
-    private async Task<(PaddockAccessCoordinator, ChatMessage)> InsideAsync()
-    {
-        await Admin.EndSessionAsync(new EndPaddockSessionRequest());
-        Assert.True((await Admin.CreateSessionAsync(new CreatePaddockSessionRequest { AccessCode = Code })).Success);
-        var member = await _stub.MemberAsync();
-        var paddock = new PaddockAccessCoordinator(new PaddockService.PaddockServiceClient(member.Channel));
-        Assert.True((await paddock.UnlockAsync(Code)).Success);
-        for (var attempt = 0; attempt < 5; attempt++)
-        {
-            var echo = Next(paddock, item => item.Type == PaddockEventType.ChatMessageCreated && item.ChatMessage.UserId == member.Id);
-            await paddock.Client.SendMessageAsync(new SendMessageRequest { Body = "Salut le paddock" });
-            if (await Task.WhenAny(echo, Task.Delay(1100)) == echo) return (paddock, (await echo).ChatMessage);
-        }
-        throw new TimeoutException("The paddock event stream did not open.");
     }
 
     private static Task<PaddockEvent> Next(PaddockAccessCoordinator paddock, Func<PaddockEvent, bool> match)

@@ -147,7 +147,7 @@ public sealed partial class RacePlan
 
     private string GapText(Car car, Car reference, int count)
     {
-        var behind = ReferenceCount(reference, car.Cross[count - 1]) - count;
+        var behind = Count(reference, car.Cross[count - 1]) - count;
         if (behind >= 3)
         {
             var lapsDown = behind / 3;
@@ -156,8 +156,6 @@ public sealed partial class RacePlan
         return string.Create(System.Globalization.CultureInfo.InvariantCulture,
             $"+{Math.Max(0, car.Cross[count - 1] - reference.Cross[count - 1]):0.000}");
     }
-
-    private static int ReferenceCount(Car car, double time) => Count(car, time);
 
     private static int Count(Car car, double time)
     {

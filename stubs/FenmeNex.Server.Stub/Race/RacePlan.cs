@@ -122,7 +122,7 @@ public sealed partial class RacePlan
                 : roll < 0.75 ? TrackFlag.DoubleYellow : TrackFlag.Yellow;
             car.RetireLap = lap;
             incidents.Add((car, lap, 0.2 + random.NextDouble() * 0.6, kind));
-            var neutralised = kind == TrackFlag.Safety ? 3 : kind == TrackFlag.Vsc ? 2 : 0;
+            var neutralised = NeutralisedLaps(kind);
             lapMode[lap] = Worst(lapMode[lap], TrackFlag.Yellow);
             for (var next = lap + 1; next <= Math.Min(Laps, lap + neutralised); next++)
             {
@@ -213,7 +213,7 @@ public sealed partial class RacePlan
             var at = car.Cross[3 * lap - 3] + fraction * (car.Cross[3 * lap] - car.Cross[3 * lap - 3]);
             car.RetireAt = at;
             car.Valid = Enumerable.Range(0, 3 * lap + 1).Count(index => car.Cross[index] <= at);
-            var neutralisedLaps = kind == TrackFlag.Safety ? 3 : kind == TrackFlag.Vsc ? 2 : 0;
+            var neutralisedLaps = NeutralisedLaps(kind);
             var end = neutralisedLaps == 0 ? at + 35 : LeaderCrossing(Math.Min(Laps, lap + neutralisedLaps));
             _flagSpans.Add((at, neutralisedLaps == 0 ? end : at + 5, kind == TrackFlag.DoubleYellow ? kind : TrackFlag.Yellow));
             if (neutralisedLaps > 0) _flagSpans.Add((at + 5, end, kind));
@@ -243,6 +243,9 @@ public sealed partial class RacePlan
         TyreCompound.Hard => 0.4 + 0.03 * age,
         _ => 0.05 * age,
     };
+
+    /// <summary>Laps run behind the safety car (3) or under VSC (2) after the lap of the incident.</summary>
+    private static int NeutralisedLaps(TrackFlag kind) => kind switch { TrackFlag.Safety => 3, TrackFlag.Vsc => 2, _ => 0 };
 
     private static int Rank(TrackFlag flag) => flag switch
     {

@@ -38,7 +38,7 @@ public sealed class Track
         var raw = 0d;
         for (var i = 0; i < Count; i++)
         {
-            raw += Math.Sqrt(Sq(_x[(i + 1) % Count] - _x[i]) + Sq(_y[(i + 1) % Count] - _y[i]));
+            raw += Segment(i);
         }
         var scale = lengthMeters / raw;
         for (var i = 0; i < Count; i++)

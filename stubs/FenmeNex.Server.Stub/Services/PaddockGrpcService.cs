@@ -87,13 +87,13 @@ public sealed class PaddockGrpcService(StubStore store, RaceStreams race) : Padd
 
     public override Task<TrackLayout> GetEmbeddedTrack(SessionRequest request, ServerCallContext context)
     {
-        Vip(context)();
+        RaceStreams.Check(Vip(context));
         return Ok(race.Layout());
     }
 
     public override Task<RadioClipResponse> GetEmbeddedRadio(RadioClipRequest request, ServerCallContext context)
     {
-        Vip(context)();
+        RaceStreams.Check(Vip(context));
         return Ok(race.Radio(request.ClipId));
     }
 
@@ -116,9 +116,6 @@ public sealed class PaddockGrpcService(StubStore store, RaceStreams race) : Padd
     private Func<bool> Vip(ServerCallContext context)
     {
         var user = context.User();
-        bool Allowed() => store.HasPaddockAccess(user, vip: true)
-            ? true
-            : throw new RpcException(new Status(StatusCode.PermissionDenied, "Réservé aux membres VIP présents dans le paddock."));
-        return Allowed;
+        return () => store.HasPaddockAccess(user, vip: true);
     }
 }

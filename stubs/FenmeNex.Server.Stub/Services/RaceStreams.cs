@@ -17,8 +17,6 @@ public sealed class RaceStreams(RaceClock race)
 {
     public static readonly TimeSpan Tick = TimeSpan.FromMilliseconds(500);
 
-    public RaceClock Race => race;
-
     public SessionInfo Info()
     {
         var frame = race.Frame();
@@ -167,7 +165,7 @@ public sealed class RaceStreams(RaceClock race)
         }
     }
 
-    private static void Check(Func<bool>? allowed)
+    internal static void Check(Func<bool>? allowed)
     {
         if (allowed?.Invoke() == false)
         {

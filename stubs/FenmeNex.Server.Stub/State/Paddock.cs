@@ -11,7 +11,8 @@ namespace FenmeNex.Server.Stub.State;
 public sealed partial class StubStore
 {
     public static readonly TimeSpan AdmittedTimeout = TimeSpan.FromSeconds(45), WaitingTimeout = TimeSpan.FromSeconds(15);
-    private int _capacity, _messageCount;
+    private readonly int _capacity;
+    private int _messageCount;
     private PaddockSession? _paddock;
     private readonly Dictionary<string, List<DateTimeOffset>> _unlockAttempts = new();
 
@@ -26,12 +27,6 @@ public sealed partial class StubStore
         public readonly Dictionary<string, int> Warnings = new();
         public readonly Dictionary<string, List<DateTimeOffset>> Sent = new();
         public Prediction? Prediction;
-    }
-
-    /// <summary>Test hook: the admission capacity (concurrent viewers).</summary>
-    public void SetPaddockCapacity(int capacity)
-    {
-        lock (_gate) _capacity = Math.Max(1, capacity);
     }
 
     public PaddockState GetPaddockState(string userId)
