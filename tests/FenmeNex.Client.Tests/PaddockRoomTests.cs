@@ -56,18 +56,21 @@ public sealed class PaddockRoomTests
     }
 
     [Fact]
-    public async Task SessionEnd_ClosesTheRoomAndOpensTheControlCenter()
+    public async Task SessionEnd_OpensTheControlCenterThenClosesTheRoom()
     {
         var (_, paddock, _) = await _stub.InsideAsync(Code);
         using var _ = paddock;
         using var modules = new ModuleManager(null!, null!, new AppSettingsStore(), paddock);
         modules.SetModuleEnabled("PaddockDiffusion", true);
-        var controlCenter = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-        modules.ControlCenterRequested += (_, _) => controlCenter.TrySetResult();
+        bool? roomOpenWhenRequested = null; // the control center must be open before the room (maybe the last window) closes
+        modules.ControlCenterRequested += (_, _) => roomOpenWhenRequested = modules.IsModuleEnabled("PaddockDiffusion");
+        var ended = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        paddock.SessionEnded += (_, _) => ended.TrySetResult(); // runs after ModuleManager's handler
 
         Assert.True((await Admin.EndSessionAsync(new EndPaddockSessionRequest())).Success);
 
-        await controlCenter.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.True(roomOpenWhenRequested);
         Assert.False(modules.IsModuleEnabled("PaddockDiffusion"));
     }
 

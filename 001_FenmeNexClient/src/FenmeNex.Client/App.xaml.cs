@@ -235,7 +235,7 @@ public partial class App : Application
             _paddockAccess.SetAccountExperience(progress.TotalXp, progress.IsVip);
             if (progress.PendingPredictionXp > 0) _paddockAccess.TrackPendingPrediction();
         };
-        _moduleManager.ControlCenterRequested += (_, _) => dispatcherQueue.TryEnqueue(ShowModulesControlCenter);
+        _moduleManager.ControlCenterRequested += (_, _) => ShowModulesControlCenter();
         _moduleManager.ShopRequested += (_, _) => dispatcherQueue.TryEnqueue(() => { ShowControlCenter(); _controlCenterWindow?.ShowShopPage(); });
         _ = RunUpdatesAsync(dispatcherQueue);
         var restored = await _authSessionManager.TryRestoreSessionAsync();

@@ -57,8 +57,8 @@ public sealed class ModuleManager : IDisposable
         _paddockAccess = paddockAccess;
         _paddockAccess.SessionEnded += (_, _) =>
         {
-            HidePaddockDiffusion();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HidePaddockDiffusion();
         };
     }
 
@@ -109,8 +109,8 @@ public sealed class ModuleManager : IDisposable
         _standingsWindow = new StandingsWindow(_sessionClient, _timingClient, _settingsStore);
         _standingsWindow.ModuleVisibilityRequested += (_, _) =>
         {
-            HideStandings();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HideStandings();
         };
         _standingsWindow.ControlCenterRequested += (_, _) => ControlCenterRequested?.Invoke(this, EventArgs.Empty);
         _standingsWindow.Closed += (_, _) => _standingsWindow = null;
@@ -137,8 +137,8 @@ public sealed class ModuleManager : IDisposable
         _trackMapWindow = new TrackMapWindow(_sessionClient, _timingClient, _settingsStore, _driverSelection, _trackLayoutCache);
         _trackMapWindow.ModuleVisibilityRequested += (_, _) =>
         {
-            HideTrackMap();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HideTrackMap();
         };
         _trackMapWindow.ControlCenterRequested += (_, _) => ControlCenterRequested?.Invoke(this, EventArgs.Empty);
         _trackMapWindow.Closed += (_, _) => _trackMapWindow = null;
@@ -165,8 +165,8 @@ public sealed class ModuleManager : IDisposable
         _pitStopWindow = new PitStopWindow(_sessionClient, _timingClient, _settingsStore, _driverSelection);
         _pitStopWindow.ModuleVisibilityRequested += (_, _) =>
         {
-            HidePitStops();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HidePitStops();
         };
         _pitStopWindow.ControlCenterRequested += (_, _) => ControlCenterRequested?.Invoke(this, EventArgs.Empty);
         _pitStopWindow.Closed += (_, _) => _pitStopWindow = null;
@@ -193,8 +193,8 @@ public sealed class ModuleManager : IDisposable
         _raceControlWindow = new RaceControlWindow(_sessionClient, _timingClient, _settingsStore, _driverSelection);
         _raceControlWindow.ModuleVisibilityRequested += (_, _) =>
         {
-            HideRaceControl();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HideRaceControl();
         };
         _raceControlWindow.ControlCenterRequested += (_, _) => ControlCenterRequested?.Invoke(this, EventArgs.Empty);
         _raceControlWindow.Closed += (_, _) => _raceControlWindow = null;
@@ -226,8 +226,8 @@ public sealed class ModuleManager : IDisposable
             _settingsStore, _paddockAccess, _sessionClient, _timingClient, _driverSelection);
         _paddockDiffusionWindow.ModuleVisibilityRequested += (_, _) =>
         {
-            HidePaddockDiffusion();
             ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            HidePaddockDiffusion();
         };
         _paddockDiffusionWindow.ControlCenterRequested += (_, _) => ControlCenterRequested?.Invoke(this, EventArgs.Empty);
         _paddockDiffusionWindow.ShopRequested += (_, _) => ShopRequested?.Invoke(this, EventArgs.Empty);

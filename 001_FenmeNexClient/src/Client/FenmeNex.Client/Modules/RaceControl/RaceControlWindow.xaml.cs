@@ -71,8 +71,8 @@ public sealed partial class RaceControlWindow : Window
     private async void OnPlayRadioClicked(object sender, RoutedEventArgs e)
     {
         if ((sender as FrameworkElement)?.Tag is not RaceControlItemViewModel item) return;
-        var request = ++_radioRequest;
         StopRadioPlayback(updateInterface: false);
+        var request = ++_radioRequest;
         if (!item.HasRadio) return;
         if (RadioPlayer.MediaPlayer is null) return;
 
@@ -103,10 +103,11 @@ public sealed partial class RaceControlWindow : Window
         catch (Exception ex)
         {
             App.WriteDiagnostic("Radio.Play", ex);
+            if (request != _radioRequest) return;
             StopRadioPlayback(updateInterface: false);
-            NowPlayingTitle.Text = request == _radioRequest ? "LECTURE AUDIO INDISPONIBLE" : NowPlayingTitle.Text;
-            NowPlayingBar.Visibility = request == _radioRequest ? Visibility.Visible : Visibility.Collapsed;
-            if (request == _radioRequest) SchedulePlaybackFallback(2500);
+            NowPlayingTitle.Text = "LECTURE AUDIO INDISPONIBLE";
+            NowPlayingBar.Visibility = Visibility.Visible;
+            SchedulePlaybackFallback(2500);
         }
     }
 

@@ -135,18 +135,18 @@ public sealed partial class PaddockDiffusionWindow : Window
     private void ApplyPaddockState(PaddockState state)
     {
         if (_lifetime.IsCancellationRequested) return;
+        if (state.Banned)
+        {
+            ControlCenterRequested?.Invoke(this, EventArgs.Empty);
+            Close();
+            return;
+        }
         if (!state.SessionActive || !state.AccessGranted)
         {
             Close();
             return;
         }
         ApplyVipModuleAccess(state.AccessGranted && state.CanUseVipModules);
-        if (state.Banned)
-        {
-            Close();
-            ControlCenterRequested?.Invoke(this, EventArgs.Empty);
-            return;
-        }
         if (state.AccessGranted && !state.AdmissionGranted && !state.WaitingForAdmission)
             _ = JoinAdmissionAsync(_lifetime.Token);
         LiveStateText.Text = state.StreamOnline ? "DIRECT" : "EN ATTENTE D’OBS";

@@ -896,6 +896,12 @@ public sealed partial class ControlCenterWindow : Window
 
     private void OnPreviewEasterEggs(object sender, RoutedEventArgs e)
     {
+        foreach (var key in _experience.Current?.EasterEggs ?? [])
+        {
+            _eggQueue.Enqueue((key, true));
+        }
+
+        _ = ShowNextEggAsync();
     }
 
     private void ApplyExperience(ExperienceProgress progress)
