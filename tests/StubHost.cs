@@ -32,6 +32,8 @@ public sealed class StubHost : IAsyncLifetime
     public string PublicKeyPin => _app!.GetStubCertificate().PublicKeyPin;
     public string Address { get; private set; } = "";
     public Member Admin { get; private set; } = null!;
+    /// <summary>The stand-in's clock (its race and its rules).</summary>
+    public TimeProvider Time { get; init; } = TimeProvider.System;
 
     public async Task InitializeAsync()
     {
@@ -40,7 +42,7 @@ public sealed class StubHost : IAsyncLifetime
         Directory.CreateDirectory(directory);
         using (await LockAsync(Path.Combine(directory, ".lock")))
         {
-            _app = StubServer.Build(new StubOptions { AdminEmail = AdminEmail, Port = 0, Mail = TextWriter.Null, CertificateDirectory = directory });
+            _app = StubServer.Build(new StubOptions { AdminEmail = AdminEmail, Port = 0, Mail = TextWriter.Null, CertificateDirectory = directory, Time = Time });
             Trust(_app.GetStubCertificate().Certificate);
         }
         await _app.StartAsync();

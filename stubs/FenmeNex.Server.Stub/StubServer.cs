@@ -23,13 +23,15 @@ public sealed class StubOptions
     /// <summary>Latest client release, announced by GetStatus and WatchClientReleases.</summary>
     public string ClientVersion { get; set; } = "1.0.0";
     public int PaddockCapacity { get; set; } = 500;
+    /// <summary>The creator page "DEVENIR VIP" opens (the client opens only https pages on www.patreon.com).</summary>
+    public string PatreonCreatorUrl { get; set; } = "https://www.patreon.com/";
     public TimeProvider Time { get; set; } = TimeProvider.System;
     /// <summary>Where verification codes are "mailed"; default: the console.</summary>
     public TextWriter? Mail { get; set; }
 
     public static StubOptions Parse(string[] args)
     {
-        var switches = new[] { "AdminEmail", "Port", "Seed", "RaceSpeed", "CertificateDirectory", "ClientVersion", "PaddockCapacity" }
+        var switches = new[] { "AdminEmail", "Port", "Seed", "RaceSpeed", "CertificateDirectory", "ClientVersion", "PaddockCapacity", "PatreonCreatorUrl" }
             .ToDictionary(key => "--" + (key == "CertificateDirectory" ? "cert-dir" : Regex.Replace(key, "(?<=.)([A-Z])", "-$1").ToLowerInvariant()));
         var options = new StubOptions();
         new ConfigurationBuilder().AddEnvironmentVariables("FENMENEX_STUB_").AddCommandLine(args, switches).Build().Bind(options);

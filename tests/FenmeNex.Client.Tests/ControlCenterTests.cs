@@ -121,6 +121,23 @@ public sealed class ControlCenterTests
     }
 
     [Fact]
+    public async Task Leaderboard_MembersTiedOnXp_EachHaveTheirOwnRank_OlderAccountFirst()
+    {
+        var (older, newer) = (await _stub.MemberAsync("egal"), await _stub.MemberAsync("egal"));
+        _stub.Store.AddExperience(older.Email, 60);
+        _stub.Store.AddExperience(newer.Email, 60);
+        _stub.Store.RefreshLeaderboard();
+
+        var board = await new ExperienceService.ExperienceServiceClient(newer.Channel).GetLeaderboardAsync(new LeaderboardRequest { Limit = 100 });
+        var rows = board.Entries.Select(entry => new ExperienceLeaderboardEntryViewModel { Source = entry }).ToList();
+        int RankOf(Member member) => rows.Single(row => row.Source.UserId == member.Id).Rank;
+
+        // ChampionshipPanel puts ranks 1–3 on the podium and the others in the list: no rank may be shared.
+        Assert.Equal(Enumerable.Range(1, rows.Count), rows.Select(row => row.Rank));
+        Assert.Equal(RankOf(older) + 1, RankOf(newer));
+    }
+
+    [Fact]
     public void Leaderboard_MaximumLevelAndInitials()
     {
         var top = new ExperienceLeaderboardEntryViewModel { Source = new() { Username = "jean-pierre.dupont", MaximumLevel = true } };

@@ -54,6 +54,45 @@ public sealed class OverlayTests
     }
 
     [Fact]
+    public async Task Standings_ClearedAtANewSession_FillAgainBeforeItsStart()
+    {
+        var waiting = new StubHost { Time = new StoppedClock() }; // the new round stays before its start
+        await waiting.InitializeAsync();
+        try
+        {
+            var session = new SessionService.SessionServiceClient(waiting.Admin.Channel);
+            Assert.Equal(SessionStatus.Waiting, (await session.GetSessionInfoAsync(new SessionRequest())).Status);
+            var drivers = await session.GetDriversAsync(new SessionRequest());
+            var model = new StandingsViewModel();
+            model.ApplyDrivers(drivers);
+            using var timing = new TimingService.TimingServiceClient(waiting.Admin.Channel).StreamTiming(new SessionRequest());
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(15));
+            async Task ReadGridAsync()
+            {
+                while (model.Rows.Count < drivers.Drivers.Count && await timing.ResponseStream.MoveNext(timeout.Token))
+                    model.ApplyTimingUpdates([timing.ResponseStream.Current]);
+            }
+
+            await ReadGridAsync();
+            model.ClearRows(); // what StandingsWindow's 5 s refresh does when it sees the new session
+            await ReadGridAsync();
+
+            Assert.Equal(Enumerable.Range(1, drivers.Drivers.Count), model.Rows.Select(row => row.Position));
+        }
+        finally
+        {
+            await waiting.DisposeAsync();
+        }
+    }
+
+    private sealed class StoppedClock : TimeProvider
+    {
+        private readonly DateTimeOffset _now = DateTimeOffset.UtcNow;
+
+        public override DateTimeOffset GetUtcNow() => _now;
+    }
+
+    [Fact]
     public void Standings_PositionChange_ReportedAfterTheRowsMoveWithArrows()
     {
         var model = Standings(Car(1, 1), Car(2, 2), Car(3, 3)); // first positions: no change reported

@@ -8,7 +8,8 @@ namespace FenmeNex.Server.Stub.Services;
 
 /// <summary>
 /// The race as streams, shared by the timing service and the paddock's embedded panels. State streams (timing,
-/// positions, telemetry, flag) look at the race every half second and send what changed; event streams (pit
+/// positions, telemetry, flag) look at the race every half second and send what changed, and everything again
+/// every 5 s while a round waits for its start (as a live feed repeats the grid); event streams (pit
 /// stops, race-control feed) send the race's past events on connection, then each new one. When a round ends and
 /// the next opens, the streams go on with the new race. A stream stops with PermissionDenied when
 /// <c>allowed</c> turns false.
@@ -118,14 +119,16 @@ public sealed class RaceStreams(RaceClock race)
     {
         var sent = new Dictionary<string, T>();
         string? session = null;
+        var repeatAt = DateTimeOffset.MinValue;
         while (!context.CancellationToken.IsCancellationRequested)
         {
             Check(allowed);
             var frame = race.Frame();
-            if (frame.Plan.SessionId != session)
+            if (frame.Plan.SessionId != session || frame.Status == SessionStatus.Waiting && DateTimeOffset.UtcNow >= repeatAt)
             {
                 sent.Clear();
                 session = frame.Plan.SessionId;
+                repeatAt = DateTimeOffset.UtcNow.AddSeconds(5);
             }
             foreach (var (key, item) in items(frame))
             {

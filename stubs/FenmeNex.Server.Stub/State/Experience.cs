@@ -162,15 +162,14 @@ public sealed partial class StubStore
         };
     }
 
-    /// <summary>Verified members by XP (ties share a rank, the older account first).</summary>
+    /// <summary>Verified members by XP, the older account first at equal XP; each has its own rank.</summary>
     private void RebuildBoard()
     {
         var ordered = _accounts.Values.Where(item => item.Verified).OrderByDescending(item => item.Xp).ThenBy(item => item.CreatedAt).ToList();
         _board = [];
         foreach (var account in ordered)
         {
-            var rank = _board.Count > 0 && _board[^1].Xp == account.Xp ? _board[^1].Rank : _board.Count + 1;
-            _board.Add((account, account.Xp, rank, account.Eggs.ToArray()));
+            _board.Add((account, account.Xp, _board.Count + 1, account.Eggs.ToArray()));
         }
         var now = Now;
         _boardNext = new DateTimeOffset(now.Year, now.Month, now.Day, now.Hour, now.Minute / 15 * 15, 0, TimeSpan.Zero).AddMinutes(15);

@@ -25,13 +25,12 @@ public sealed partial class StubStore
         {
             var account = Throttled(userId);
             var image = request.CustomImage.Span;
-            var limit = (request.CropZoom - 1) / 2 + 0.141f;
             var problem = image.Length == 0 ? request.Preset is < 1 or > 4 ? "Avatar inconnu : choisis l’un des quatre avatars proposés." : null
                 : Now < account.PhotoChangeAt ? "Tu as changé ta photo récemment : patiente avant d’en importer une autre."
                 : image.Length > 2 * 1024 * 1024 ? "Image refusée : 2 Mo maximum."
                 : !image.StartsWith((ReadOnlySpan<byte>)[0xFF, 0xD8, 0xFF]) && !image.StartsWith((ReadOnlySpan<byte>)[0x89, 0x50, 0x4E, 0x47])
                     ? "Image refusée : seuls les fichiers JPEG et PNG sont acceptés."
-                : request.CropZoom is < 1 or > 3 || Math.Abs(request.CropOffsetX) > limit || Math.Abs(request.CropOffsetY) > limit
+                : request.CropZoom is < 1 or > 3 || Math.Abs(request.CropOffsetX) > 1 || Math.Abs(request.CropOffsetY) > 1
                     || request.CropRotationDegrees is not (0 or 90 or 180 or 270) ? "Recadrage invalide."
                 : null;
             if (problem is not null) return Profile(account, false, problem);
@@ -83,7 +82,7 @@ public sealed partial class StubStore
             var account = User(userId);
             return new SupportStatusResponse
             {
-                ProviderConfigured = true, VipActive = account.PatreonVip, AccountLinked = account.PatreonLinked,
+                CreatorUrl = _creatorUrl, ProviderConfigured = true, VipActive = account.PatreonVip, AccountLinked = account.PatreonLinked,
                 Message = account.PatreonVip ? "Soutien Patreon actif : merci !"
                     : "Ce serveur de démonstration n’est relié à aucun service de paiement : le soutien Patreon n’y est pas possible.",
             };

@@ -25,7 +25,7 @@ public sealed partial class StubStore
     private readonly TimeProvider _time;
     private readonly TextWriter _mail;
     private readonly RaceClock _race;
-    private readonly string _adminEmail;
+    private readonly string _adminEmail, _creatorUrl;
     private readonly Dictionary<string, Account> _accounts = new();
     private readonly Dictionary<string, Pending> _pending = new();
     private readonly Dictionary<string, string> _lastCodes = new();
@@ -38,6 +38,7 @@ public sealed partial class StubStore
         _mail = options.Mail ?? Console.Out;
         _race = race;
         _adminEmail = Email(options.AdminEmail);
+        _creatorUrl = options.PatreonCreatorUrl;
         _capacity = Math.Max(1, options.PaddockCapacity);
         ClientVersion = options.ClientVersion;
     }
