@@ -75,6 +75,7 @@ public sealed partial class PitStopWindow : Window
 
     private async Task StartStreamingAsync()
     {
+        _streamCts?.Cancel();
         _streamCts = new CancellationTokenSource();
         var token = _streamCts.Token;
         try
@@ -88,12 +89,12 @@ public sealed partial class PitStopWindow : Window
             using var pits = _timingClient.StreamPitStops(new SessionRequest(), cancellationToken: token);
             using var telemetry = _timingClient.StreamDriverTelemetry(new SessionRequest(), cancellationToken: token);
             using var raceControl = _timingClient.StreamRaceControl(new SessionRequest(), cancellationToken: token);
+            _ = RefreshSessionAsync(session.SessionId, drivers.Drivers.Count, token);
             await Task.WhenAll(
                 ReadTimingAsync(timing, token),
                 ReadPitsAsync(pits, token),
                 ReadTelemetryAsync(telemetry, token),
-                ReadRaceControlAsync(raceControl, token),
-                RefreshSessionAsync(session.SessionId, drivers.Drivers.Count, token));
+                ReadRaceControlAsync(raceControl, token));
         }
         catch (RpcException) when (token.IsCancellationRequested)
         {
@@ -105,6 +106,7 @@ public sealed partial class PitStopWindow : Window
         }
         catch (RpcException)
         {
+            _streamCts.Cancel();
             DispatcherQueue.TryEnqueue(() => ShowUnavailable("PIT WALL INDISPONIBLE"));
         }
     }
@@ -128,6 +130,7 @@ public sealed partial class PitStopWindow : Window
                     {
                         _pitStops.Clear();
                         _latestTelemetry.Clear();
+                        PitEmptyPanel.Visibility = Visibility.Visible;
                     }
                     InitializeDrivers(session, drivers);
                 });

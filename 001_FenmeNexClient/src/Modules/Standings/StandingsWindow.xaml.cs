@@ -303,6 +303,7 @@ public sealed partial class StandingsWindow : Window
     {
         ViewModel.SetFollowedDriver(followedDriverNumber);
         // Keep existing rows while a new stream connects.
+        _streamCts?.Cancel();
         _streamCts = new CancellationTokenSource();
         var ct = _streamCts.Token;
         try
@@ -318,10 +319,10 @@ public sealed partial class StandingsWindow : Window
 
             using var timingCall = _timingClient.StreamTiming(new SessionRequest(), cancellationToken: ct);
             using var raceControlCall = _timingClient.StreamRaceControl(new SessionRequest(), cancellationToken: ct);
+            _ = RefreshSessionAsync(sessionInfo.SessionId, drivers.Drivers.Count, ct);
             await Task.WhenAll(
                 ReadTimingStreamAsync(timingCall, ct),
-                ReadRaceControlStreamAsync(raceControlCall, ct),
-                RefreshSessionAsync(sessionInfo.SessionId, drivers.Drivers.Count, ct));
+                ReadRaceControlStreamAsync(raceControlCall, ct));
         }
         catch (RpcException) when (ct.IsCancellationRequested)
         {
@@ -331,6 +332,7 @@ public sealed partial class StandingsWindow : Window
         }
         catch (RpcException)
         {
+            _streamCts.Cancel();
             DispatcherQueue.TryEnqueue(() => ApplyRaceState(new RaceStateVisual("FLUX INDISPONIBLE", Colors.Gray, true, true)));
         }
     }

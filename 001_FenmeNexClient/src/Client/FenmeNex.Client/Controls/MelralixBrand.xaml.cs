@@ -37,7 +37,7 @@ public sealed partial class MelralixBrand : UserControl
     {
         _motion?.Stop(); Letters.Children.Clear();
         _motion = new Storyboard { RepeatBehavior = RepeatBehavior.Forever };
-        for (var index = 0; index < 7; index++)
+        for (var index = 0; index < 8; index++)
         {
             var motion = new CompositeTransform();
             var letter = new Grid { RenderTransformOrigin = new Point(.5, .5), RenderTransform = motion, Margin = new(WordmarkSize * LetterSpacing / 2000d, 0, WordmarkSize * LetterSpacing / 2000d, 0) };
@@ -45,7 +45,7 @@ public sealed partial class MelralixBrand : UserControl
             var highlight = Letter(Colors.White, index); highlight.Opacity = 0;
             letter.Children.Add(highlight);
             Letters.Children.Add(letter);
-            var start = index * .38; const double step = .38, cycle = 2.8800000000000003;
+            var start = index * .38; const double step = .38, cycle = 3.26;
             AddPulse(highlight, "Opacity", 0, 1, start, step, cycle);
             AddPulse(motion, "ScaleX", 1, 1.2, start, step, cycle);
             AddPulse(motion, "ScaleY", 1, 1.2, start, step, cycle);

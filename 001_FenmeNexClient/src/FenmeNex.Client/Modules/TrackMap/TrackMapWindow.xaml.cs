@@ -93,6 +93,7 @@ public sealed partial class TrackMapWindow : Window
 
     private async Task StartStreamingAsync()
     {
+        _streamCts?.Cancel();
         _streamCts = new();
         var token = _streamCts.Token;
         try
@@ -104,16 +105,17 @@ public sealed partial class TrackMapWindow : Window
             using var positionCall = _timingClient.StreamPositions(new(), cancellationToken: token);
             using var timingCall = _timingClient.StreamTiming(new(), cancellationToken: token);
             using var raceControlCall = _timingClient.StreamRaceControl(new(), cancellationToken: token);
+            _ = RefreshSessionMetadataAsync(session, drivers.Drivers.Count, token);
             await Task.WhenAll(
                 ReadPositionStreamAsync(positionCall, drivers.Drivers.Count, token),
                 ReadRaceStatusStreamAsync(timingCall, token),
-                ReadRaceControlStreamAsync(raceControlCall, token),
-                RefreshSessionMetadataAsync(session, drivers.Drivers.Count, token));
+                ReadRaceControlStreamAsync(raceControlCall, token));
         }
         catch (RpcException) when (token.IsCancellationRequested) { }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
         catch (RpcException)
         {
+            _streamCts.Cancel();
             DispatcherQueue.TryEnqueue(() => ShowUnavailable("FLUX INDISPONIBLE"));
         }
     }

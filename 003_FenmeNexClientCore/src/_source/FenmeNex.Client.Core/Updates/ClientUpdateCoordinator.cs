@@ -51,6 +51,7 @@ public sealed class ClientUpdateCoordinator
 
         try
         {
+            Version announced;
             lock (_noticeGate)
             {
                 if (_lastAttempt is { } recentAttempt
@@ -60,11 +61,22 @@ public sealed class ClientUpdateCoordinator
                     return _prepared;
                 }
 
-                _releasePending = false;
+                announced = _announced;
             }
 
             _lastAttempt = _clock.GetUtcNow();
-            if (await _backend.CheckAsync(cancellationToken) is not { } available || available.Version == _prepared?.Version)
+            if (await _backend.CheckAsync(cancellationToken) is not { } available)
+            {
+                return _prepared;
+            }
+
+            lock (_noticeGate)
+            {
+                // A check that failed or found no update yet leaves an announced release pending.
+                _releasePending &= _announced != announced;
+            }
+
+            if (available.Version == _prepared?.Version)
             {
                 return _prepared;
             }

@@ -81,7 +81,8 @@ public sealed partial class RaceControlWindow : Window
         try
         {
             var clip = await _timingClient.GetRadioClipAsync(new RadioClipRequest { ClipId = item.RadioClipId }, deadline: DateTime.UtcNow.AddSeconds(45));
-            if (request != _radioRequest || clip.AudioData.IsEmpty) return;
+            if (request != _radioRequest) return;
+            if (clip.AudioData.IsEmpty) throw new InvalidDataException("Empty radio clip.");
             var stream = new InMemoryRandomAccessStream();
             _radioStream = stream;
             await stream.WriteAsync(clip.AudioData.ToByteArray().AsBuffer());
@@ -98,7 +99,8 @@ public sealed partial class RaceControlWindow : Window
         catch (RpcException ex) when (ex.StatusCode is StatusCode.Cancelled or StatusCode.DeadlineExceeded)
         {
             App.WriteDiagnostic("Radio.Cancelled", ex);
-            StopRadioPlayback(updateInterface: false);
+            if (request != _radioRequest) return;
+            StopRadioPlayback();
         }
         catch (Exception ex)
         {
@@ -185,6 +187,7 @@ public sealed partial class RaceControlWindow : Window
 
     private async Task StartStreamingAsync()
     {
+        _streamCts?.Cancel();
         _streamCts = new CancellationTokenSource();
         var token = _streamCts.Token;
         try
@@ -193,14 +196,14 @@ public sealed partial class RaceControlWindow : Window
             var drivers = await _sessionClient.GetDriversAsync(new SessionRequest(), cancellationToken: token);
             foreach (var driver in drivers.Drivers) _drivers[driver.DriverNumber] = (driver.Code, driver.FullName);
             using var call = _timingClient.StreamRaceControlFeed(new SessionRequest(), cancellationToken: token);
-            await Task.WhenAll(
-                ReadFeedAsync(call, token),
-                RefreshSessionAsync(session.SessionId, drivers.Drivers.Count, token));
+            _ = RefreshSessionAsync(session.SessionId, drivers.Drivers.Count, token);
+            await ReadFeedAsync(call, token);
         }
         catch (RpcException) when (token.IsCancellationRequested) { }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
         catch (RpcException)
         {
+            _streamCts.Cancel();
             DispatcherQueue.TryEnqueue(() =>
             {
                 EmptyText.Text = "FLUX DIRECTION DE COURSE INDISPONIBLE";

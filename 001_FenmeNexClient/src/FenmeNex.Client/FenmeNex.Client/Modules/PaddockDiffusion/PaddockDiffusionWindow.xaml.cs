@@ -949,6 +949,7 @@ public sealed partial class PaddockDiffusionWindow : Window
         _paddockRadioStream?.Dispose();
         _paddockRadioStream = null;
         CancellationToken token = _lifetime.Token;
+        InMemoryRandomAccessStream? stream = null;
         try
         {
             var audio = await _paddockAccess.Client.GetEmbeddedRadioAsync(new RadioClipRequest
@@ -956,7 +957,7 @@ public sealed partial class PaddockDiffusionWindow : Window
                 ClipId = uri.AbsoluteUri,
             }, cancellationToken: token);
             if (request != _paddockRadioRequest || token.IsCancellationRequested) return;
-            var stream = new InMemoryRandomAccessStream();
+            stream = new InMemoryRandomAccessStream();
             using (var writer = new DataWriter(stream))
             {
                 writer.WriteBytes(audio.AudioData.ToByteArray());
@@ -977,9 +978,10 @@ public sealed partial class PaddockDiffusionWindow : Window
             player.MediaFailed += OnPaddockRadioFailed;
             player.Play();
         }
-        catch (Exception) when (!token.IsCancellationRequested && request == _paddockRadioRequest)
+        catch (Exception)
         {
-            StopPaddockRadio();
+            if (stream != _paddockRadioStream) stream?.Dispose();
+            if (!token.IsCancellationRequested && request == _paddockRadioRequest) StopPaddockRadio();
         }
     }
 
@@ -1267,6 +1269,7 @@ addEventListener('beforeunload',()=>player.destroy(),{once:true});
             PlayerWaitingTitle.Text = "LE LECTEUR N’A PAS PU DÉMARRER";
             PlayerWaitingDetail.Text = "Nouvelle tentative automatique. Vérifie aussi Microsoft Edge WebView2.";
             App.WriteDiagnostic("PaddockPlayer", new InvalidOperationException("Player initialization failed; credentials omitted."));
+            return;
         }
         if (status == "initialized") return; // Do not claim active P2P before a real source/mode status arrives.
         if (status == "xp-playing") { _lastPlaybackTick = Environment.TickCount64; return; }

@@ -97,8 +97,6 @@ public sealed partial class ChampionshipPanel
             _snapshot = snapshot;
             RenderChampionship();
             SeasonChanged?.Invoke(this, _snapshot.Season);
-            var updated = DateTimeOffset.FromUnixTimeMilliseconds(_snapshot.UpdatedAtUnixMs).ToLocalTime();
-            FreshnessText.Text = _snapshot.IsStale ? $"Dernières données valides · {updated:HH:mm}" : $"Actualisé à {updated:HH:mm}";
         }
         catch (Grpc.Core.RpcException) { ShowUnavailable(); }
         catch (Exception ex) { App.WriteDiagnostic("Championship.Render", ex); ShowUnavailable(); }
@@ -124,12 +122,14 @@ public sealed partial class ChampionshipPanel
                 ScheduleNextRefresh(_experienceAroundMe);
                 _experienceAroundExpiresAt = _experienceExpiresAt;
             }
+            if (_mode is not RankingMode.Experience) return;
             await RenderExperienceAsync(_experienceAroundMe, true);
             _showingAroundMe = true;
             _findMeAvailableAt = DateTimeOffset.UtcNow.AddMinutes(10);
             UpdateFindMeButton();
         }
         catch (Grpc.Core.RpcException) { ShowUnavailable(); }
+        catch (Exception ex) { App.WriteDiagnostic("Experience.Leaderboard", ex); ShowUnavailable(); }
         finally { _isLoading = false; SetLoading(false); }
     }
 
@@ -154,6 +154,8 @@ public sealed partial class ChampionshipPanel
         ExperienceCountdown.Visibility = Visibility.Collapsed;
         SeasonText.Text = $"SAISON {_snapshot.Season}";
         EmptyPanel.Visibility = rows.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+        var updated = DateTimeOffset.FromUnixTimeMilliseconds(_snapshot.UpdatedAtUnixMs).ToLocalTime();
+        FreshnessText.Text = _snapshot.IsStale ? $"Dernières données valides · {updated:HH:mm}" : $"Actualisé à {updated:HH:mm}";
         AnimateContent();
     }
 
@@ -173,7 +175,7 @@ public sealed partial class ChampionshipPanel
             _experienceTop = await _experienceClient.GetLeaderboardAsync(new LeaderboardRequest { Limit = 50 }, deadline: DateTime.UtcNow.AddSeconds(10));
             _experienceAroundMe = null;
             ScheduleNextRefresh(_experienceTop);
-            await RenderExperienceAsync(_experienceTop, false);
+            if (_mode is RankingMode.Experience) await RenderExperienceAsync(_experienceTop, false);
         }
         catch (Grpc.Core.RpcException)
         {

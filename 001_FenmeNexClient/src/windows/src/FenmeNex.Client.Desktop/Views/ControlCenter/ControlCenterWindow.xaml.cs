@@ -538,6 +538,7 @@ public sealed partial class ControlCenterWindow : Window
         }
         catch (Exception)
         {
+            ShowProfileNotice("Impossible d'importer cette image.", false);
         }
     }
 
