@@ -1,6 +1,4 @@
-using FenmeNex.Client.Core.Discord;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace FenmeNex.Client.Core.Discord;
 

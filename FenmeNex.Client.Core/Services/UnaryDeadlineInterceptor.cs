@@ -1,9 +1,5 @@
 using Grpc.Core;
 using Grpc.Core.Interceptors;
-using FenmeNex.Contracts.Paddock;
-using FenmeNex.Contracts.Timing;
-using FenmeNex.Contracts.Updates;
-using System.IO.Pipes;
 
 namespace FenmeNex.Client.Services;
 
