@@ -408,9 +408,9 @@ public sealed partial class ControlCenterWindow : Window
         animation.InsertKeyFrame(0.12f, new Vector3(-60f, 0f, 0f));
         animation.InsertKeyFrame(
             0.68f,
-            new Vector3((float)Math.Max(900, Root.ActualSize.X + 80), 0f, 0f),
+            new Vector3(Math.Max(900, Root.ActualSize.X + 80), 0f, 0f),
             FluidEasing(compositor));
-        animation.InsertKeyFrame(1f, new Vector3((float)Math.Max(900, Root.ActualSize.X + 80), 0f, 0f));
+        animation.InsertKeyFrame(1f, new Vector3(Math.Max(900, Root.ActualSize.X + 80), 0f, 0f));
         animation.Duration = TimeSpan.FromSeconds(11);
         animation.IterationBehavior = AnimationIterationBehavior.Forever;
         visual.StartAnimation("Translation", animation);
@@ -476,7 +476,7 @@ public sealed partial class ControlCenterWindow : Window
 
         ElementCompositionPreview.SetIsTranslationEnabled(element, true);
         var visual = ElementCompositionPreview.GetElementVisual(element);
-        visual.CenterPoint = new Vector3((float)element.ActualSize.X / 2f, (float)element.ActualSize.Y / 2f, 0f);
+        visual.CenterPoint = new Vector3(element.ActualSize.X / 2f, element.ActualSize.Y / 2f, 0f);
         var compositor = visual.Compositor;
         var easing = FluidEasing(compositor);
         var translation = compositor.CreateVector3KeyFrameAnimation();
@@ -652,8 +652,7 @@ public sealed partial class ControlCenterWindow : Window
     {
         if (_usernameAvailableAt > DateTimeOffset.UtcNow)
         {
-            var remaining = AvailabilityText(_usernameAvailableAt, "Tu peux modifier ton pseudo maintenant.", "Tu dois encore attendre");
-            ShowProfileNotice(remaining, false);
+            ShowProfileNotice(AvailabilityText(_usernameAvailableAt, "Tu peux modifier ton pseudo maintenant.", "Tu dois encore attendre"), false);
             return;
         }
         UsernameBox.Text = UsernameDisplayText.Text;
@@ -800,8 +799,8 @@ public sealed partial class ControlCenterWindow : Window
         {
             var status = await _systemClient.GetStatusAsync(new SystemStatusRequest(), deadline: DateTime.UtcNow.AddSeconds(3));
             App.AnnounceClientRelease(status.ClientVersion);
-            ModuleUserStats.TotalText = CompactCountFormatter.Format((long)status.TotalUsers);
-            ModuleUserStats.OnlineText = CompactCountFormatter.Format((long)status.OnlineUsers);
+            ModuleUserStats.TotalText = CompactCountFormatter.Format(status.TotalUsers);
+            ModuleUserStats.OnlineText = CompactCountFormatter.Format(status.OnlineUsers);
         }
         catch (RpcException)
         {

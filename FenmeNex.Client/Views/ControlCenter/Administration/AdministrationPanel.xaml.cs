@@ -10,7 +10,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Windows.ApplicationModel.DataTransfer;
-using AdminAdministrationService = FenmeNex.Contracts.Administration.AdministrationService.AdministrationServiceClient;
+using AdministrationServiceClient = FenmeNex.Contracts.Administration.AdministrationService.AdministrationServiceClient;
 
 namespace FenmeNex.Client.Views.ControlCenter.Administration;
 
@@ -23,7 +23,7 @@ public sealed partial class AdministrationPanel : UserControl
     private bool _teamLoading;
     private bool _teamRefreshPending;
     private bool _permissionOperation;
-    private AdminAdministrationService? _administration;
+    private AdministrationServiceClient? _administration;
     private PaddockAccessCoordinator? _paddock;
     private UserAccessItem? _selectedUser;
     private bool _canManageUsers;
@@ -264,7 +264,7 @@ public sealed partial class AdministrationPanel : UserControl
         });
     }
 
-    public void Initialize(AdminAdministrationService administration, PaddockAccessCoordinator paddock)
+    public void Initialize(AdministrationServiceClient administration, PaddockAccessCoordinator paddock)
     {
         _administration = administration;
         _paddock = paddock;
@@ -452,16 +452,14 @@ public sealed partial class AdministrationPanel : UserControl
         var selectedUserId = _selectedUser.UserId;
         try
         {
-            var request = new SetUserAccessRequest
+            var result = await _administration.SetUserAccessAsync(new SetUserAccessRequest
             {
                 UserId = selectedUserId,
                 Role = moderator ? ApplicationRole.Moderator : ApplicationRole.User,
                 ManualVip = vip,
                 UpdateRole = roleChanged,
                 UpdateManualVip = vipChanged
-            };
-            var result = await _administration.SetUserAccessAsync(
-                request);
+            });
             UserMessage.Text = result.Message;
             if (result.Success)
             {

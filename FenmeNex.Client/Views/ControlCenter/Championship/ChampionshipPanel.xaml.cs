@@ -93,8 +93,7 @@ public sealed partial class ChampionshipPanel
 
         try
         {
-            var snapshot = await _client.GetCurrentStandingsAsync(new ChampionshipRequest(), deadline: DateTime.UtcNow.AddSeconds(10));
-            _snapshot = snapshot;
+            _snapshot = await _client.GetCurrentStandingsAsync(new ChampionshipRequest(), deadline: DateTime.UtcNow.AddSeconds(10));
             RenderChampionship();
             SeasonChanged?.Invoke(this, _snapshot.Season);
         }
@@ -319,14 +318,14 @@ public sealed partial class ChampionshipPanel
         if (sender is not UIElement element) return;
         ElementCompositionPreview.SetIsTranslationEnabled(element, true);
         var visual = ElementCompositionPreview.GetElementVisual(element);
-        visual.CenterPoint = new Vector3((float)element.ActualSize.X / 2f, (float)element.ActualSize.Y / 2f, 0);
+        visual.CenterPoint = new Vector3(element.ActualSize.X / 2f, element.ActualSize.Y / 2f, 0);
         var translation = visual.Compositor.CreateVector3KeyFrameAnimation();
         translation.InsertKeyFrame(1, new Vector3(0, y, 0));
         translation.Duration = TimeSpan.FromMilliseconds(170);
-        var expression = visual.Compositor.CreateVector3KeyFrameAnimation();
-        expression.InsertKeyFrame(1, new Vector3(scale, scale, 1));
-        expression.Duration = TimeSpan.FromMilliseconds(170);
+        var scaleAnimation = visual.Compositor.CreateVector3KeyFrameAnimation();
+        scaleAnimation.InsertKeyFrame(1, new Vector3(scale, scale, 1));
+        scaleAnimation.Duration = TimeSpan.FromMilliseconds(170);
         visual.StartAnimation("Translation", translation);
-        visual.StartAnimation("Scale", expression);
+        visual.StartAnimation("Scale", scaleAnimation);
     }
 }

@@ -15,13 +15,13 @@ public sealed class ExperienceLeaderboardEntryViewModel
         var vm = new ExperienceLeaderboardEntryViewModel { Source = source };
         if (source.CustomAvatarJpeg.Length > 0)
         {
-            byte[] pixels = source.CustomAvatarJpeg.ToByteArray();
+            byte[] bytes = source.CustomAvatarJpeg.ToByteArray();
             try
             {
                 using var stream = new Windows.Storage.Streams.InMemoryRandomAccessStream();
                 using (var writer = new Windows.Storage.Streams.DataWriter(stream))
                 {
-                    writer.WriteBytes(pixels);
+                    writer.WriteBytes(bytes);
                     await writer.StoreAsync();
                     writer.DetachStream();
                 }
@@ -29,7 +29,7 @@ public sealed class ExperienceLeaderboardEntryViewModel
                 var image = new BitmapImage { DecodePixelWidth = 96 };
                 await image.SetSourceAsync(stream); vm.AvatarImage = image;
             }
-            finally { CryptographicOperations.ZeroMemory(pixels); }
+            finally { CryptographicOperations.ZeroMemory(bytes); }
         }
         else
         {

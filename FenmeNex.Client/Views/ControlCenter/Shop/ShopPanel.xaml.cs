@@ -14,7 +14,7 @@ public sealed partial class ShopPanel : UserControl
 {
     private SupportService.SupportServiceClient? _client;
     private bool _statusLoaded;
-    private DateTimeOffset _lastStatus;
+    private DateTimeOffset _statusLoadedAt;
     private string _creatorUrl = string.Empty;
     private bool _linking;
 
@@ -27,13 +27,13 @@ public sealed partial class ShopPanel : UserControl
 
     public async Task EnsureLoadedAsync()
     {
-        if ((_statusLoaded && DateTimeOffset.UtcNow - _lastStatus < TimeSpan.FromMinutes(5)) || _client is null)
+        if ((_statusLoaded && DateTimeOffset.UtcNow - _statusLoadedAt < TimeSpan.FromMinutes(5)) || _client is null)
             return;
         try
         {
             var status = await _client.GetSupportStatusAsync(new GetSupportStatusRequest());
             _statusLoaded = true;
-            _lastStatus = DateTimeOffset.UtcNow;
+            _statusLoadedAt = DateTimeOffset.UtcNow;
             _creatorUrl = status.CreatorUrl;
             SubscribeButton.IsEnabled = LinkButton.IsEnabled = status.ProviderConfigured;
             SubscribeButtonText.Text = "DEVENIR VIP";
