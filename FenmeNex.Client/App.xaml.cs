@@ -109,9 +109,9 @@ public partial class App : Application
 
     private async Task ShowInstallWelcomeAsync()
     {
-        var windowProvider = _controlCenterWindow ?? (Microsoft.UI.Xaml.Window?)_loginWindow;
-        var provider = windowProvider?.Content as FrameworkElement;
-        var root = provider?.XamlRoot;
+        var window = _controlCenterWindow ?? (Microsoft.UI.Xaml.Window?)_loginWindow;
+        var content = window?.Content as FrameworkElement;
+        var root = content?.XamlRoot;
         if (root is null) return;
         await MelralixDialog.ShowMessageAsync(root,
             "Installation et sécurité Windows",
@@ -261,8 +261,7 @@ public partial class App : Application
         _identitySync!.Start();
         _experience!.Start();
         if (_controlCenterWindow is not null) { _controlCenterWindow.Activate(); return; }
-        var moduleManager = _moduleManager!;
-        _controlCenterWindow = new ControlCenterWindow(_authSessionManager!, moduleManager, _profileClient!, _championshipClient!, _supportClient!, _administrationClient!, _paddockAccess!, _systemClient!, _experience!, _experienceClient!);
+        _controlCenterWindow = new ControlCenterWindow(_authSessionManager!, _moduleManager!, _profileClient!, _championshipClient!, _supportClient!, _administrationClient!, _paddockAccess!, _systemClient!, _experience!, _experienceClient!);
         _controlCenterWindow.LaunchRequested += (_, _) =>
         {
             var window = _controlCenterWindow;

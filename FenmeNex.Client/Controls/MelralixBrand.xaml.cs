@@ -45,7 +45,7 @@ public sealed partial class MelralixBrand : UserControl
             var highlight = Letter(Colors.White, index); highlight.Opacity = 0;
             letter.Children.Add(highlight);
             Letters.Children.Add(letter);
-            var start = index * .38; const double step = .38, cycle = 3.26;
+            const double step = .38, cycle = 3.26; var start = index * step;
             AddPulse(highlight, "Opacity", 0, 1, start, step, cycle);
             AddPulse(motion, "ScaleX", 1, 1.2, start, step, cycle);
             AddPulse(motion, "ScaleY", 1, 1.2, start, step, cycle);

@@ -144,7 +144,7 @@ public sealed partial class PaddockUnlockCelebration : UserControl
         {
             var transform = new BitmapTransform { Bounds = new BitmapBounds { X = (uint)(index % 2) * width, Y = (uint)(index / 2) * height, Width = width, Height = height }, InterpolationMode = BitmapInterpolationMode.NearestNeighbor };
             var pixels = await decoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied, transform, ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage);
-            var registered = SpriteFrameRegistration.Register(pixels.DetachPixelData(), (int)width, (int)height); var bitmap = new WriteableBitmap(320, 320);
+            var registered = SpriteFrameRegistration.Register(pixels.DetachPixelData(), (int)width, (int)height); var bitmap = new WriteableBitmap(SpriteFrameRegistration.Size, SpriteFrameRegistration.Size);
             using var output = bitmap.PixelBuffer.AsStream(); await output.WriteAsync(registered); bitmap.Invalidate(); frames[index] = bitmap;
         }
         return frames;

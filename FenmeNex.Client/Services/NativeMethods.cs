@@ -41,7 +41,7 @@ namespace Microsoft.Windows.Foundation.UndockedRegFreeWinRTCS
             Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY", AppContext.BaseDirectory);
 
             // Set the environment variable for the process ID of the current application
-            Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY_PID", Environment.ProcessId.ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture));
+            Environment.SetEnvironmentVariable("MICROSOFT_WINDOWSAPPRUNTIME_BASE_DIRECTORY_PID", Environment.ProcessId.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             // Call the WindowsAppRuntime_EnsureIsLoaded method to ensure the Windows Application SDK is ready to be used
             NativeMethods.WindowsAppRuntime_EnsureIsLoaded();

@@ -151,8 +151,7 @@ public sealed partial class PitStopWindow : Window
         _drivers.Clear();
         foreach (var driver in list.Drivers)
         {
-            var item = PitDriverViewModel.From(driver);
-            _drivers[driver.DriverNumber] = item;
+            _drivers[driver.DriverNumber] = PitDriverViewModel.From(driver);
         }
 
         UnavailablePanel.Visibility = session.Status == SessionStatus.NoEvent
@@ -226,11 +225,11 @@ public sealed partial class PitStopWindow : Window
     private void AddPitStopRecord(PitDriverViewModel driver, PitStopEvent update)
     {
         var lap = $"TOUR {update.LapNumber}";
-        var stopNumber = $"ARRÊT {Math.Max(1, update.StopNumber)}";
+        var stopText = $"ARRÊT {Math.Max(1, update.StopNumber)}";
         var existing = _pitStops.FirstOrDefault(item =>
             item.DriverNumber == driver.DriverNumber &&
             item.LapText == lap &&
-            item.StopText == stopNumber);
+            item.StopText == stopText);
         if (existing is not null)
         {
             existing.DurationText = $"{update.StopDurationSeconds:0.000} s";
@@ -249,7 +248,7 @@ public sealed partial class PitStopWindow : Window
             LapText = lap,
             DurationText = $"{update.StopDurationSeconds:0.000} s",
             LaneTimeText = $"VOIE {update.PitLaneDurationSeconds:0.0} s",
-            StopText = stopNumber,
+            StopText = stopText,
             TyreBeforeLetter = before.Letter,
             TyreBeforeBrush = before.Brush,
             TyreAfterLetter = after.Letter,
