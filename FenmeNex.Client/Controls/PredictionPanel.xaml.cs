@@ -110,9 +110,9 @@ public sealed partial class PredictionPanel : UserControl
         if (e.Prediction is not { } snapshot) return;
         if (!string.IsNullOrEmpty(snapshot.Id) && _snapshot is not null && snapshot.CreatedAtUnixMs < _snapshot.CreatedAtUnixMs) return;
         if (_snapshot?.Id == snapshot.Id && _snapshot.Revision > snapshot.Revision) return;
-        var ownedWait = _snapshot?.Id == snapshot.Id;
+        var samePrediction = _snapshot?.Id == snapshot.Id;
         var merged = snapshot.Clone();
-        if (ownedWait) { merged.MyChoice = _snapshot.MyChoice; merged.MyStake = _snapshot.MyStake; merged.MyPayout = _snapshot.MyPayout; }
+        if (samePrediction) { merged.MyChoice = _snapshot.MyChoice; merged.MyStake = _snapshot.MyStake; merged.MyPayout = _snapshot.MyPayout; }
         merged.AvailableXp = _snapshot?.AvailableXp ?? 0;
         merged.IsVip = _snapshot?.IsVip ?? false;
         var resolved = merged.Status is PredictionStatus.Settled or PredictionStatus.Refunded;
@@ -203,11 +203,11 @@ public sealed partial class PredictionPanel : UserControl
             row.Children.Add(new ProgressBar { Minimum = 0, Maximum = 100, Value = share, Height = 4 });
             Statistics.Children.Add(row);
         }
-        var watching = !string.IsNullOrEmpty(snapshot.Id) && snapshot.Status is PredictionStatus.Open or PredictionStatus.Locked;
-        StakePanel.Visibility = !_manager && watching && snapshot.Status == PredictionStatus.Open &&
+        var inProgress = !string.IsNullOrEmpty(snapshot.Id) && snapshot.Status is PredictionStatus.Open or PredictionStatus.Locked;
+        StakePanel.Visibility = !_manager && inProgress && snapshot.Status == PredictionStatus.Open &&
             snapshot.MyStake == 0 && snapshot.AvailableXp > 0 ? Visibility.Visible : Visibility.Collapsed;
-        CreatePanel.Visibility = _manager && !watching ? Visibility.Visible : Visibility.Collapsed;
-        ResolvePanel.Visibility = _manager && watching ? Visibility.Visible : Visibility.Collapsed;
+        CreatePanel.Visibility = _manager && !inProgress ? Visibility.Visible : Visibility.Collapsed;
+        ResolvePanel.Visibility = _manager && inProgress ? Visibility.Visible : Visibility.Collapsed;
         StakeSlider.Maximum = Math.Max(2, snapshot.AvailableXp);
         StakeSlider.IsEnabled = snapshot.AvailableXp > 1;
         if (snapshot.AvailableXp <= 1) StakeSlider.Value = 1;
@@ -216,7 +216,7 @@ public sealed partial class PredictionPanel : UserControl
             ? (snapshot.Status is PredictionStatus.Settled or PredictionStatus.Refunded
                 ? $"Mise : {snapshot.MyStake} XP · Crédit reçu : {snapshot.MyPayout} XP · Solde : {snapshot.AvailableXp} XP"
                 : $"Ta mise de {snapshot.MyStake} XP est enregistrée. Elle ne peut plus être modifiée.")
-            : (!_manager && watching && snapshot.AvailableXp == 0 ? "Il te faut au moins 1 XP disponible pour participer." : "");
+            : (!_manager && inProgress && snapshot.AvailableXp == 0 ? "Il te faut au moins 1 XP disponible pour participer." : "");
         _rendering = false;
         UpdateEstimate();
         SetButtons(!_busy);
@@ -268,8 +268,8 @@ public sealed partial class PredictionPanel : UserControl
     async void OnCreate(object _, RoutedEventArgs __)
     {
         if (_paddock is null || _busy || _confirming || _lifetime is null) return;
-        var draft = PredictionDraftValidator.Validate(TitleBox.Text, OptionsBox.Text, out var request);
-        if (draft is not null) { NoticeText.Text = draft; return; }
+        var error = PredictionDraftValidator.Validate(TitleBox.Text, OptionsBox.Text, out var request);
+        if (error is not null) { NoticeText.Text = error; return; }
         var token = _lifetime.Token;
         _confirming = true;
         SetButtons(false);

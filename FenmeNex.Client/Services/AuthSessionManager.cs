@@ -39,13 +39,13 @@ public sealed class AuthSessionManager
 
     public string? PendingVerificationId
     {
-        get => _pendingHandle ??= _pendingStorage.TryLoadRefreshToken();
+        get => _pendingHandle ??= _pendingStorage.TryLoad();
     }
 
     private void SavePendingVerification(string handle)
     {
         _pendingHandle = handle;
-        _pendingStorage.SaveRefreshToken(handle);
+        _pendingStorage.Save(handle);
     }
 
     public void ClearPendingVerification()
@@ -93,7 +93,7 @@ public sealed class AuthSessionManager
 
     public async Task<bool> TryRestoreSessionAsync()
     {
-        var savedToken = _tokenStorage.TryLoadRefreshToken();
+        var savedToken = _tokenStorage.TryLoad();
 
         if (savedToken is null)
         {
@@ -241,14 +241,14 @@ public sealed class AuthSessionManager
             }
 
             var prefix = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(_refreshToken))) + ":";
-            var saved = _refreshOperation ?? _refreshOperationStorage.TryLoadRefreshToken();
+            var saved = _refreshOperation ?? _refreshOperationStorage.TryLoad();
             // Resume only the operation belonging to this exact rotating token;
             // any other value would make the recovery idempotency ambiguous.
             if (saved is null || !saved.StartsWith(prefix, StringComparison.Ordinal) ||
                 saved.Length != prefix.Length + 32)
             {
                 saved = prefix + Guid.NewGuid().ToString("N");
-                _refreshOperationStorage.SaveRefreshToken(saved);
+                _refreshOperationStorage.Save(saved);
             }
             _refreshOperation = saved;
 
@@ -297,7 +297,7 @@ public sealed class AuthSessionManager
         _refreshToken = refreshToken;
         _username = string.IsNullOrWhiteSpace(username) ? "Pilote" : username;
         _email = email;
-        _tokenStorage.SaveRefreshToken(refreshToken);
+        _tokenStorage.Save(refreshToken);
         _refreshOperation = null;
         _refreshOperationStorage.Clear();
     }

@@ -31,7 +31,7 @@ public sealed class SecureTokenStorage
     /// </summary>
     public static SecureTokenStorage ForPendingVerification() => new("pending-verification.token");
 
-    public string? TryLoadRefreshToken()
+    public string? TryLoad()
     {
         try
         {
@@ -51,11 +51,11 @@ public sealed class SecureTokenStorage
         }
     }
 
-    public void SaveRefreshToken(string token)
+    public void Save(string secret)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
         var tempPath = _path + ".tmp";
-        File.WriteAllBytes(tempPath, ProtectedData.Protect(Encoding.UTF8.GetBytes(token), Entropy, DataProtectionScope.CurrentUser));
+        File.WriteAllBytes(tempPath, ProtectedData.Protect(Encoding.UTF8.GetBytes(secret), Entropy, DataProtectionScope.CurrentUser));
         File.Move(tempPath, _path, overwrite: true);
     }
 

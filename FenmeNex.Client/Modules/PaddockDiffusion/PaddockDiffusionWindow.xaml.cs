@@ -499,14 +499,14 @@ public sealed partial class PaddockDiffusionWindow : Window
         var selected = new SolidColorBrush(ColorHelper.FromArgb(255, 60, 37, 38));
         var selectedBorder = new SolidColorBrush(ColorHelper.FromArgb(255, 112, 64, 65));
         var transparent = new SolidColorBrush(Colors.Transparent);
-        var active = (Brush)Application.Current.Resources["MelralixTextDimBrush"];
-        var inactive = new SolidColorBrush(Colors.White);
+        var idleForeground = (Brush)Application.Current.Resources["MelralixTextDimBrush"];
+        var selectedForeground = new SolidColorBrush(Colors.White);
         ChatTabButton.Background = predictions ? transparent : selected;
         ChatTabButton.BorderBrush = predictions ? transparent : selectedBorder;
-        ChatTabButton.Foreground = predictions ? active : inactive;
+        ChatTabButton.Foreground = predictions ? idleForeground : selectedForeground;
         PredictionsTabButton.Background = predictions ? selected : transparent;
         PredictionsTabButton.BorderBrush = predictions ? selectedBorder : transparent;
-        PredictionsTabButton.Foreground = predictions ? inactive : active;
+        PredictionsTabButton.Foreground = predictions ? selectedForeground : idleForeground;
     }
 
     private async Task LoadPaddockAsync(CancellationToken token)
@@ -965,14 +965,14 @@ public sealed partial class PaddockDiffusionWindow : Window
                 writer.DetachStream();
             }
             stream.Seek(0);
-            var bitmap = new MediaPlaybackItem(MediaSource.CreateFromStream(stream, audio.ContentType));
+            var playbackItem = new MediaPlaybackItem(MediaSource.CreateFromStream(stream, audio.ContentType));
             if (request != _paddockRadioRequest || token.IsCancellationRequested)
             {
                 stream.Dispose();
                 return;
             }
             _paddockRadioStream = stream;
-            PaddockRadioPlayer.Source = bitmap;
+            PaddockRadioPlayer.Source = playbackItem;
             PaddockRadioStatus.Text = "● DIFFUSION EN DIRECT";
             player.MediaEnded += OnPaddockRadioEnded;
             player.MediaFailed += OnPaddockRadioFailed;

@@ -32,13 +32,13 @@ public sealed class PitStopRecordViewModel : ObservableObject
     {
         if (stop.TyreBefore != TyreCompound.Unspecified)
         {
-            var b = PitDriverViewModel.TyreVisual(stop.TyreBefore);
-            (TyreBeforeLetter, TyreBeforeBrush) = (b.Item1, b.Item3);
+            var before = PitDriverViewModel.TyreVisual(stop.TyreBefore);
+            (TyreBeforeLetter, TyreBeforeBrush) = (before.Letter, before.Brush);
         }
         if (stop.TyreAfter != TyreCompound.Unspecified)
         {
-            var a = PitDriverViewModel.TyreVisual(stop.TyreAfter);
-            (TyreAfterLetter, TyreAfterBrush) = (a.Item1, a.Item3);
+            var after = PitDriverViewModel.TyreVisual(stop.TyreAfter);
+            (TyreAfterLetter, TyreAfterBrush) = (after.Letter, after.Brush);
         }
     }
 }

@@ -307,13 +307,13 @@ public sealed partial class RaceControlWindow : Window
         _persistTimer.Interval = TimeSpan.FromMilliseconds(450);
         _persistTimer.IsRepeating = false;
         _persistTimer.Tick += (_, _) => PersistState();
-        var settings = _settingsStore.Load().Modules.GetValueOrDefault("RaceControl", new ModuleState());
-        _size = settings.Size;
-        if (settings.Width >= 290 && settings.Height >= 320)
-            _appWindow.Resize(new SizeInt32((int)settings.Width, (int)settings.Height));
+        var state = _settingsStore.Load().Modules.GetValueOrDefault("RaceControl", new ModuleState());
+        _size = state.Size;
+        if (state.Width >= 290 && state.Height >= 320)
+            _appWindow.Resize(new SizeInt32((int)state.Width, (int)state.Height));
         else
-            ApplySize(settings.Size);
-        _appWindow.Move(GetVisiblePosition(settings));
+            ApplySize(state.Size);
+        _appWindow.Move(GetVisiblePosition(state));
         _appWindow.Changed += (_, args) =>
         {
             if (!args.DidPositionChange && !args.DidSizeChange) return;
@@ -375,10 +375,10 @@ public sealed partial class RaceControlWindow : Window
     private void OnRightTapped(object sender, Microsoft.UI.Xaml.Input.RightTappedRoutedEventArgs e)
     {
         var flyout = new MenuFlyout();
-        foreach (var option in new[] { ("Compact", ModuleSize.Compact), ("Medium", ModuleSize.Medium), ("Large", ModuleSize.Large) })
+        foreach (var (label, size) in new[] { ("Compact", ModuleSize.Compact), ("Medium", ModuleSize.Medium), ("Large", ModuleSize.Large) })
         {
-            var item = new ToggleMenuFlyoutItem { Text = option.Item1, IsChecked = _size == option.Item2 };
-            item.Click += (_, _) => { ApplySize(option.Item2); PersistState(); };
+            var item = new ToggleMenuFlyoutItem { Text = label, IsChecked = _size == size };
+            item.Click += (_, _) => { ApplySize(size); PersistState(); };
             flyout.Items.Add(item);
         }
         flyout.Items.Add(new MenuFlyoutSeparator());
@@ -422,8 +422,8 @@ public sealed partial class RaceControlWindow : Window
 
     private void OnDriverClicked(object sender, RoutedEventArgs e)
     {
-        if (sender is Button { Tag: int p } && p > 0)
-            _selectionCoordinator.Select(p, this);
+        if (sender is Button { Tag: int driverNumber } && driverNumber > 0)
+            _selectionCoordinator.Select(driverNumber, this);
     }
 
     private void OnRootSizeChanged(object sender, SizeChangedEventArgs e)

@@ -84,9 +84,9 @@ public partial class StandingsViewModel : ObservableObject
                 row.TeamColorHex = driver.TeamColorHex;
             }
 
-            var hasPrevious = !row.IsOutOfRace;
+            var wasInRace = !row.IsOutOfRace;
             row.RaceStatus = update.RaceStatus;
-            if (row.UpdatePosition(update.Position, !row.IsOutOfRace && hasPrevious))
+            if (row.UpdatePosition(update.Position, !row.IsOutOfRace && wasInRace))
                 rankChanged.Add(row);
             row.GapToLeader = update.GapToLeader;
             row.Interval = update.Interval;

@@ -34,8 +34,8 @@ public sealed partial class StandingsWindow : Window
     private readonly GlassBackdrop _glassBackdrop = new();
     private readonly Dictionary<DriverRowViewModel, double> _rowPositionsBeforeMove = new();
 
-    private static readonly (double Compact, double Medium, double Large) WidthByState = (310, 350, 400);
-    private static readonly (double Compact, double Medium, double Large) HeightByState = (430, 730, 850);
+    private static readonly (double Compact, double Medium, double Large) WidthBySize = (310, 350, 400);
+    private static readonly (double Compact, double Medium, double Large) HeightBySize = (430, 730, 850);
 
     public event EventHandler<bool>? ModuleVisibilityRequested;
     public event EventHandler? ControlCenterRequested;
@@ -138,9 +138,9 @@ public sealed partial class StandingsWindow : Window
         ViewModel.Size = size;
         var (width, height) = size switch
         {
-            ModuleSize.Compact => (WidthByState.Compact, HeightByState.Compact),
-            ModuleSize.Large => (WidthByState.Large, HeightByState.Large),
-            _ => (WidthByState.Medium, HeightByState.Medium)
+            ModuleSize.Compact => (WidthBySize.Compact, HeightBySize.Compact),
+            ModuleSize.Large => (WidthBySize.Large, HeightBySize.Large),
+            _ => (WidthBySize.Medium, HeightBySize.Medium)
         };
         if (_appWindow is null)
             return;

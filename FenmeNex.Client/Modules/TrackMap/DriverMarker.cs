@@ -27,6 +27,6 @@ internal sealed class DriverMarker
     public float CurrentY { get; set; }
     public BufferedPosition Motion { get; }
     public bool HasPosition { get; set; }
-    public bool IsDnf { get; set; }
+    public bool IsOut { get; set; }
     public bool IsPositionActive { get; set; }
 }

@@ -235,14 +235,14 @@ public sealed partial class TrackMapWindow : Window
         }
     }
 
-    private void ApplyRaceStatus(int driverNumber, bool isDnf)
+    private void ApplyRaceStatus(int driverNumber, bool isOut)
     {
-        if (!_markers.TryGetValue(driverNumber, out var marker) || marker.IsDnf == isDnf) return;
-        marker.IsDnf = isDnf;
-        if (isDnf && _selectedDriverNumber == driverNumber)
+        if (!_markers.TryGetValue(driverNumber, out var marker) || marker.IsOut == isOut) return;
+        marker.IsOut = isOut;
+        if (isOut && _selectedDriverNumber == driverNumber)
         {
             _selectionCoordinator.ReplaceRetiredDriver(driverNumber,
-                _markers.Values.Where(item => item.Driver.DriverNumber > 0 && !item.IsDnf)
+                _markers.Values.Where(item => item.Driver.DriverNumber > 0 && !item.IsOut)
                     .Select(item => item.Driver.DriverNumber), this);
             return;
         }
@@ -258,7 +258,7 @@ public sealed partial class TrackMapWindow : Window
         {
             if (!marker.HasPosition) continue;
             AdvanceMarker(marker, timestamp);
-            if (marker.IsDnf || marker.DotElement.Visibility != Visibility.Visible) continue;
+            if (marker.IsOut || marker.DotElement.Visibility != Visibility.Visible) continue;
             PlaceMarker(marker, occupiedLabels);
         }
     }
@@ -420,9 +420,9 @@ public sealed partial class TrackMapWindow : Window
         if (selected is null) _selectedDriverNumber = null;
         foreach (var item in _markers.Values)
         {
-            var valid = item.Driver.DriverNumber < 0;
-            var visibility = _hasActiveSession && !item.IsDnf && item.IsPositionActive &&
-                (valid || selected is null || ReferenceEquals(item, selected))
+            var isSafetyCar = item.Driver.DriverNumber < 0;
+            var visibility = _hasActiveSession && !item.IsOut && item.IsPositionActive &&
+                (isSafetyCar || selected is null || ReferenceEquals(item, selected))
                 ? Visibility.Visible : Visibility.Collapsed;
             item.DotElement.Visibility = visibility;
             item.LabelElement.Visibility = visibility;
@@ -495,12 +495,12 @@ public sealed partial class TrackMapWindow : Window
             marker = EnsureSafetyCarMarker();
             if (update.IsActive)
             {
-                marker.IsDnf = false;
+                marker.IsOut = false;
                 marker.DotElement.Visibility = Visibility.Visible;
                 marker.LabelElement.Visibility = Visibility.Visible;
                 return true;
             }
-            marker.IsDnf = true;
+            marker.IsOut = true;
             marker.HasPosition = false;
             marker.DotElement.Visibility = Visibility.Collapsed;
             marker.LabelElement.Visibility = Visibility.Collapsed;
@@ -512,7 +512,7 @@ public sealed partial class TrackMapWindow : Window
             marker.IsPositionActive = update.IsActive;
             ApplySelection(save: false);
             if (!update.IsActive) { marker.Motion.Clear(); marker.HasPosition = false; }
-            return update.IsActive && !marker.IsDnf;
+            return update.IsActive && !marker.IsOut;
         }
         marker = null!;
         return false;
@@ -530,7 +530,7 @@ public sealed partial class TrackMapWindow : Window
             TeamColorHex = "FFD60A"
         });
         marker = _markers[SafetyCarMarkerKey];
-        marker.IsDnf = true;
+        marker.IsOut = true;
         marker.DotElement.Tapped -= OnDriverMarkerTapped;
         marker.LabelElement.Tapped -= OnDriverMarkerTapped;
         marker.DotElement.Visibility = Visibility.Collapsed;
